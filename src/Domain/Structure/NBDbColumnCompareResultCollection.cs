@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace RALRITIA.Common.Domain
+{
+    public class NBDbColumnCompareResultCollection : List<NBDbColumnCompareResult>
+    {
+    }
+}
