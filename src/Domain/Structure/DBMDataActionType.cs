@@ -1,0 +1,10 @@
+using System;
+
+namespace RALRITIA.Common.Domain
+{
+    [Serializable()]
+    public enum DBMDataActionType
+    {
+        Insert
+    }
+}

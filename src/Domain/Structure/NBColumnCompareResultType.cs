@@ -1,0 +1,9 @@
+namespace RALRITIA.Common.Domain
+{
+    public enum NBColumnCompareResultType
+    {
+        Equal,
+        MinorDifferences,
+        Alterd
+    }
+}

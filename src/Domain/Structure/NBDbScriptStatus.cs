@@ -1,0 +1,6 @@
+namespace RALRITIA.Common.Domain
+{
+    public enum NBDbScriptStatus
+    {
+    }
+}

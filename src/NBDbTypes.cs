@@ -1,0 +1,12 @@
+using System;
+
+namespace RALRITIA.Common.Domain
+{
+	[Serializable]
+	public enum NBDbTypes
+	{
+		SQL,
+		ACCESS,
+		ORACLE
+	}
+}

@@ -1,0 +1,4 @@
+namespace RALRITIA.Common.Domain
+{
+	public delegate void NBInstallerUpdateHandler(object sender, NBInstallerUpdateEventArgs e);
+}

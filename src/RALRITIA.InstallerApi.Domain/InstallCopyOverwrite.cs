@@ -1,0 +1,9 @@
+namespace RALRITIA.InstallerApi.Domain
+{
+	public enum InstallCopyOverwrite
+	{
+		All,
+		None,
+		OnlyIfNewer
+	}
+}

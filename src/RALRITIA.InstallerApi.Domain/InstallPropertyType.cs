@@ -1,0 +1,10 @@
+namespace RALRITIA.InstallerApi.Domain
+{
+	public enum InstallPropertyType
+	{
+		String,
+		Checkbox,
+		DropDownList,
+		NoInput
+	}
+}

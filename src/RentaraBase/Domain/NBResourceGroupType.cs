@@ -1,0 +1,9 @@
+using System;
+
+namespace Rentara.Domain
+{
+    [Serializable]
+    public enum NBResourceGroupType
+    {
+    }
+}
