@@ -451,7 +451,7 @@ namespace Rentara.Domain
 				{
 					while (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "Int32")
 					{
-						this[reader.ReadContentAsInt()] = true;
+						this[reader.ReadElementContentAsInt()] = true;
 					}
 				}
 

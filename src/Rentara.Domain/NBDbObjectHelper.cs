@@ -129,7 +129,7 @@ namespace Rentara.Domain
             this.expression = expression;
             isExpression = true;
 
-            DataType = GetType();
+            DataType = GetExpressionType();
         }
 
         public NBDbObjectFieldMap(TObject obj, string dbField, Expression<Func<TObject, object>> expression, NBDbObjectMapFlags flags, Type dataType = null)
@@ -153,7 +153,7 @@ namespace Rentara.Domain
             {
                 expression = value as Expression<Func<TObject, object>>;
 
-                DataType = dataType ?? GetType();
+                DataType = dataType ?? GetExpressionType();
 
                 isExpression = true;
             }

@@ -183,7 +183,7 @@ namespace RALRITIA.Common.Infrastructure
             do
             {
                 count = fs.Read(buffer, 0, 2048);
-                md5.TransformBlock(buffer, 0, buffer.Length, buffer, 0);
+                md5.TransformBlock(buffer, 0, count, buffer, 0);
             }
             while (count == 2048);
 

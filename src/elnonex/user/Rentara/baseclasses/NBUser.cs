@@ -534,7 +534,7 @@ namespace Rentara.Domain
 				int nmbr;
 
 				if (int.TryParse(numberPart, out nmbr))
-					u.LoginName = u.LoginName.Replace(numberPart, (nmbr + 1).ToString());
+					u.LoginName = u.LoginName.Substring(0, cnt + 1) + (nmbr + 1).ToString();
 				else
 					u.LoginName += "1";
 			}

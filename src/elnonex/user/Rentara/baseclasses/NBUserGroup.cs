@@ -50,7 +50,7 @@ namespace Rentara.Domain
 			this.Roles = new NBRoleList();
 		}
 
-		public string Name
+		public override string Name
 		{
 			get
 			{
@@ -79,7 +79,7 @@ namespace Rentara.Domain
 			}
 		}
 
-		public string Description
+		public override string Description
 		{
 			get
 			{
