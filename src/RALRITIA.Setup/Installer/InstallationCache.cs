@@ -10,7 +10,7 @@ namespace RALRITIA.Setup.Installer
 
         static InstallationCache()
         {
-            Path = string.Format("{0}\\Northwind Labs\\Installer\\Cache", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            Path = string.Format("{0}\\Northwind Software\\Installer\\Cache", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
         }
 
         public static string GetInstallationFiles(InstallationInformation installation, InstallPart part) =>

@@ -98,7 +98,7 @@ h1 { font-size: 16px; }
             });
             continue;
           }
-          var backupLocation = string.Format("{0}\\{1}", updateInfo.InstallPath, ProcessValue(@"Sites\$instance$\$InstallerActions$\", instance, updateInfo.InstallPath, updateInfo.InstallDataPath));
+          var backupLocation = string.Format("{0}\\{1}", updateInfo.InstallPath, ProcessValue(@"Sites\$instance$\$InstallerActions$\", instance, updateInfo.InstallPath, updateInfo.InstallDataPath, null));
           ThreadUpdate(() => {
             try {
               lblSubTitle.Text = string.Format("{3}: {0} ({1}/{2})", currentSiteName, instanceCount++, updateInfo.Instances.Count, inRepairMode ? "Repairing" : "Updating");

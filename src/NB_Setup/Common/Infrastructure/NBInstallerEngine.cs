@@ -513,7 +513,7 @@ namespace RALRITIA.Common.Infrastructure
             var wasNotEmpty = false;
 
             // add the encrypted connection string to the registry
-            group.SetValue("ConnectionString", Encrypt(package.ConnectionString, package.Instance));
+            group.SetValue("ConnectionString", RALRITIA.Setup.Installer.Web.NBConnectionStringHelper.Encrypt(package.ConnectionString, package.Instance));
 
             // parse the structure file
             var compare = NBDbTableCollection.LoadFromFile(package.DatabaseFiles + "Structure.db");
@@ -854,7 +854,7 @@ namespace RALRITIA.Common.Infrastructure
 
                 filename = package.ProcessValue(filename);
 
-                AddConnectionString(
+                RALRITIA.Setup.Installer.Web.NBConnectionStringHelper.Add(
                     filename,
                     $"{site.Host}/{virdir}/", package.ConnectionString, package.SupportEncryption,
                     package.Part.SupportConnectionStringIdent ? $"/LM/W3SVC/{site.ID}/ROOT/{virdir}" : "");
@@ -1510,100 +1510,6 @@ namespace RALRITIA.Common.Infrastructure
                 host = "localhost";
 
             return $"{site.Protocol}://{$"{host}//{appPath}//".Replace("//", "/")}";
-        }
-
-        private static void AddConnectionString(string filename, string hostPattern, string connectionstring, bool supportEncoding, string iisAppId)
-        {
-            if (!NBSerializeableObject<NBConnectionCollection>.LoadFromFile(filename, out var connections))
-                connections = new NBConnectionCollection();
-
-            var conn = (NBConnection)null;
-
-            var fixedHostPattern = hostPattern.Replace("//", "/").Replace(".", @"\.");
-
-            // Lookup to fix patterns that were processed, try to lookup by iis app id
-            // if we havent already found it and the id contains somethign
-            if (!string.IsNullOrEmpty(iisAppId))
-            {
-                iisAppId = iisAppId.Replace("//", "/").TrimEnd('/');
-                conn = connections.Connections.FirstOrDefault(c => String.Compare(c.IISAppID ?? "", iisAppId, true) == 0);
-            }
-
-            if (conn == null)
-            {
-                //Perform search by host
-                foreach (var c in connections.Connections)
-                {
-                    if (string.Compare(c.Host, fixedHostPattern, true) == 0)
-                    {
-                        conn = c;
-                        break;
-                    }
-                }
-            }
-
-            if (conn == null)
-            {
-                conn = new NBConnection { Host = fixedHostPattern };
-
-                if (!string.IsNullOrEmpty(iisAppId))
-                {
-                    conn.IISAppID = iisAppId;
-                }
-
-                connections.Connections.Add(conn);
-            }
-
-            conn.ConnectionString = connectionstring;
-
-            if (supportEncoding)
-            {
-                // enable encryption on all previously encrypted
-                foreach (var c in connections.Connections)
-                {
-                    c.EnableEncryption();
-                }
-            }
-
-            var path = Path.GetDirectoryName(filename);
-            if (!Directory.Exists(path))
-                Directory.CreateDirectory(path);
-
-            connections.SaveToFile(filename);
-        }
-
-        private static string Encrypt(string clearText, string Password)
-        {
-            var clearBytes = Encoding.Unicode.GetBytes(clearText);
-            var pdb = new PasswordDeriveBytes(Password, new[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 });
-            var ms = new MemoryStream();
-            var alg = new AesCryptoServiceProvider
-            {
-                Key = pdb.GetBytes(32),
-                IV = pdb.GetBytes(16)
-            };
-            var cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
-
-            cs.Write(clearBytes, 0, clearBytes.Length);
-            cs.Close();
-            return Convert.ToBase64String(ms.ToArray());
-        }
-
-        private static string Decrypt(string cipherText, string Password)
-        {
-            var cipherBytes = Convert.FromBase64String(cipherText);
-            var pdb = new PasswordDeriveBytes(Password, new[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 });
-            var ms = new MemoryStream();
-            var alg = new AesCryptoServiceProvider
-            {
-                Key = pdb.GetBytes(32),
-                IV = pdb.GetBytes(16)
-            };
-            var cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
-
-            cs.Write(cipherBytes, 0, cipherBytes.Length);
-            cs.Close();
-            return Encoding.Unicode.GetString(ms.ToArray());
         }
 
         public static void ProcessXmlDocuments(InstallXml[] xmlDocs, Func<string, string> processValue, StringBuilder errorLog)

@@ -16,7 +16,6 @@ using RALRITIA.Common.Infrastructure;
 using RALRITIA.Setup.Installer;
 using RALRITIA.Setup.Installer.Web;
 using RALRITIA.Setup.Installer.Db;
-using RALRITIA.Setup.Installer.Extensions;
 using RALRITIA.InstallerApi;
 using RALRITIA.Setup.Installer.IO;
 using RALRITIA.Setup.Installer.Domain;
@@ -764,6 +763,43 @@ namespace RALRITIA.Setup
                 logger.Flush();
 
                 SetInstallStatus("Done", 100, false);
+            }
+        }
+
+        private void upgradeWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+            UpdateInfo info = null;
+            string installPath = null;
+            ThreadUpdate(() =>
+            {
+                info = ddlUpdateInstance.SelectedItem as UpdateInfo;
+                installPath = ddlInstallPath.Text;
+                excludedInstances.Clear();
+                foreach (ListViewItem item in lbxUSites.Items)
+                    if (!item.Checked)
+                        excludedInstances.Add(item.SubItems[2].Text);
+                return 0;
+            });
+
+            try
+            {
+                IsUpdating = true;
+
+                var upgrade = new UpgradeInformation(info, selectedGroup, GetApplication(info.AppID, out _), selectedApplication,
+                    GetRemoveManifest(info.AppID), GetInstallManifest(), installPath, excludedInstances);
+
+                RunUpgradeProcess(upgrade);
+
+                ThreadUpdate(() =>
+                {
+                    btnNext.Enabled = true;
+                    tabOrder.Add(8);
+                    return 0;
+                });
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString(), "Upgrade Error");
             }
         }
 

@@ -1,0 +1,10 @@
+namespace RALRITIA.Setup.Domain
+{
+    public enum SetupMode
+    {
+        Install,
+        Update,
+        Repair,
+        Remove
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace RALRITIA.Setup.Domain
+{
+    public class UpdateInfoList : List<UpdateInfo>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALRITIA.Setup
+{
+    public enum FileIODirectoryCopyMode
+    {
+        BeforeInstall,
+        AfterInstall
+    }
+}
