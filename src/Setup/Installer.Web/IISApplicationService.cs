@@ -1,5 +1,4 @@
 using RALRITIA.Common.Domain.IIS;
-using RALRITIA.Common.IIS;
 using RALRITIA.InstallerApi.Domain;
 using RALRITIA.Setup.Installer.Domain;
 using RALRITIA.Setup.Installer.IO;
