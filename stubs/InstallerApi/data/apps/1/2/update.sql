@@ -1,0 +1,1 @@
+UPDATE Settings SET Description = Name WHERE Description IS NULL
