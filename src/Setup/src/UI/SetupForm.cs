@@ -1,13 +1,10 @@
 #region Imports
 using RALRITIA.Common.Domain.IIS;
-using RALRITIA.Common.Utilities;
-using RALRITIA.Setup.Constants;
 using RALRITIA.Setup.Domain;
 using RALRITIA.InstallerApi.Domain;
 using RALRITIA.Setup.Helpers;
 using RALRITIA.Setup.Installer;
 using RALRITIA.Setup.Installer.Domain;
-using RALRITIA.Setup.Utilities;
 using RALRITIA.Setup.Installer.Web;
 
 using Microsoft.Win32;
@@ -821,5 +818,64 @@ namespace RALRITIA.Setup
 			btnNext.Enabled = remManifest != null && lvRemoveInstances.CheckedItems.Count > 0;
 		}
 
+		#region Setup Mode Handlers
+		private void btnInstall_Click(object sender, EventArgs e)
+		{
+			Mode = SetupMode.Install;
+			btnNext_Click(sender, e);
+		}
+
+		private void btnUpdate_Click(object sender, EventArgs e)
+		{
+			Mode = SetupMode.Update;
+			btnNext_Click(sender, e);
+		}
+
+		private void btnRepair_Click(object sender, EventArgs e)
+		{
+			Mode = SetupMode.Repair;
+			btnNext_Click(sender, e);
+		}
+
+		private void btnRemove_Click(object sender, EventArgs e)
+		{
+			Mode = SetupMode.Remove;
+			btnNext_Click(sender, e);
+		}
+		#endregion
+
+		private void cbxReadEULA_CheckedChanged(object sender, EventArgs e)
+		{
+			btnNext.Enabled = cbxReadEULA.Checked;
+		}
+
+		private void btnBrowseData_Click(object sender, EventArgs e)
+		{
+			folderBrowserDialog1.SelectedPath = ddlInstallDataPath.Text;
+			if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
+				ddlInstallDataPath.Text = folderBrowserDialog1.SelectedPath;
+		}
+
+		private void existingDbControl1_ConnectionValidated(object sender, EventArgs e)
+		{
+			btnNext.Enabled = true;
+		}
+
+		/// <summary>
+		/// Lists the internal applications as well (update code "INTERNAL").
+		/// </summary>
+		private void EnableInternalApplications()
+		{
+			includeInternalApplications = true;
+			m_applicationGroups = null;
+			tvApplication.Nodes.Clear();
+			foreach (InstallerAppGroup iag in ApplicationGroups)
+			{
+				TreeNode app = tvApplication.Nodes.Add(iag.DisplayName);
+				app.Tag = iag.ID;
+				foreach (InstallerApplication ia in iag.Applications) if (ia.LatestVersion.ID > 0) app.Nodes.Add(ia.Name.Replace(" 4.0", "")).Tag = ia.ID;
+			}
+			tvApplication_AfterSelect(null, null);
+		}
 	}
 }

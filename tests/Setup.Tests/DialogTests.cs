@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using RALRITIA.Setup;
+using RALRITIA.Setup.Domain;
+using RALRITIA.Setup.Forms;
+using RALRITIA.Setup.Helpers;
+using RALRITIA.Setup.Installer.Web;
+using Xunit;
+
+namespace Setup.Tests
+{
+	/// <summary>
+	/// The dialogs and the repair list's "Change" column of issue 7 (needs an X display: xvfb-run).
+	/// </summary>
+	[Collection("Backend")]
+	public class DialogTests : IClassFixture<WindowTests.Backend>
+	{
+		const string PortalKey = @"Software\" + WindowTests.Backend.Group + @"\Artisan Portal\";
+
+		public DialogTests(WindowTests.Backend backend)
+		{
+		}
+
+		static T Get<T>(SetupForm form, string field) => (T)typeof(SetupForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+
+		static void SeedInstance(string instance, string site, string connectionString)
+		{
+			using (var key = Registry.LocalMachine.CreateSubKey(PortalKey + instance))
+			{
+				key.SetValue("InstallPath", @"C:\Sites\Portal");
+				key.SetValue("Version", "1.0.0.0");
+				key.SetValue("VersionID", 1);
+				key.SetValue("Site0", site);
+			}
+			Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + PortalKey + instance + @"\Web", "ConnectionString", NBConnectionStringHelper.Encrypt(connectionString, instance));
+		}
+
+		static string StoredConnectionString(string instance) =>
+			NBConnectionStringHelper.DecryptAndRebuild((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + PortalKey + instance + @"\Web", "ConnectionString", null), instance);
+
+		[Fact]
+		public void RepairPage_ChangeCellOfARow_ChangesThatInstancesDatabaseThroughChangeDbDlg()
+		{
+			string first = Guid.NewGuid().ToString(), second = Guid.NewGuid().ToString();
+			string firstDb = DbHelper.BuildOleDbConnectionString(@"db1\SQL", "PortalA", "portal", "secret", false, "");
+			string secondDb = DbHelper.BuildOleDbConnectionString(@"db2\SQL", "PortalB", "portal", "p;w=1", false, "");
+			SeedInstance(first, "Default Web Site/a", firstDb);
+			SeedInstance(second, "Default Web Site/b", secondDb);
+			var form = new SetupForm();
+			try
+			{
+				form.Show();
+				var tree = Get<TreeView>(form, "tvApplication");
+				tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "Artisan Portal");
+				Get<Button>(form, "btnNext").PerformClick();
+				Get<CheckBox>(form, "cbxReadEULA").Checked = true;
+				Get<Button>(form, "btnNext").PerformClick();
+				Get<Button>(form, "btnRepair").PerformClick();
+				Application.DoEvents();
+				var list = Get<ListView>(form, "lvRepairInstances");
+				var row = list.Items.Cast<ListViewItem>().Single(i => i.Text == "Default Web Site/b");
+				var cell = row.SubItems[1].Bounds;
+				Assert.Equal("Change", row.SubItems[1].Text);
+
+				ChangeDbDlg dialog = null;
+				string[] shown = null;
+				using (var timer = new Timer { Interval = 100 })
+				{
+					timer.Tick += (s, e) =>
+					{
+						dialog = Application.OpenForms.OfType<ChangeDbDlg>().FirstOrDefault(f => f.Visible);
+						if (dialog == null)
+							return;
+						timer.Stop();
+						var boxes = dialog.Controls.OfType<TextBox>().ToList();
+						shown = boxes.Select(b => b.Text).ToArray();
+						boxes[0].Text = "PortalC";
+						dialog.DialogResult = DialogResult.OK;
+					};
+					timer.Start();
+					typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
+				}
+
+				Assert.NotNull(dialog);
+				Assert.Equal(new[] { "PortalB", "portal", "p;w=1" }, shown);
+				Assert.Equal(DbHelper.BuildOleDbConnectionString(@"db2\SQL", "PortalC", "portal", "p;w=1", false, ""), StoredConnectionString(second));
+				Assert.Equal(firstDb, StoredConnectionString(first));
+			}
+			finally
+			{
+				form.Dispose();
+				Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + WindowTests.Backend.Group, false);
+			}
+		}
+
+		[Fact]
+		public void UpgradeSettings_FlushPutsTheChosenPathInTheInstallPathBox()
+		{
+			var info = new UpdateInfo { InstallPath = @"C:\Sites\Portal", Version = "1.0.0.0" };
+			info.Instances.Add(Guid.NewGuid().ToString());
+			var combo = new ComboBox();
+			using (var settings = new UpgradeSettings(info, combo))
+			{
+				settings.Flush();
+				Assert.Equal(@"C:\Sites\Portal", combo.Text);
+
+				settings.Controls.OfType<TextBox>().Single().Text = @"D:\Sites\Artisan";
+				settings.Flush();
+				Assert.Equal(@"D:\Sites\Artisan", combo.Text);
+			}
+		}
+	}
+}
