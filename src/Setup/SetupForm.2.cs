@@ -1,16 +1,9 @@
 using RALRITIA.Common.Domain;
 using RALRITIA.Common.Domain.IIS;
-using RALRITIA.Common.Domain.Owin;
-using RALRITIA.Common.Domain.Services;
 using RALRITIA.Setup;
 using RALRITIA.Setup.Installer;
 using RALRITIA.Setup.Installer.Domain;
-using RALRITIA.Setup.Installer.Scripts;
-using RALRITIA.Setup.Installer.Scripts.Expressions;
-using RALRITIA.Setup.Services;
-using RALRITIA.Setup.Services.AzureSdk;
 using Newtonsoft.Json;
-using NuGet;
 using RALRITIA.InstallerApi.Domain;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using RALRITIA.DomainObjects.NBApplications;
 using RALRITIA.InstallerApi.Domain;
 using RALRITIA.Setup.Domain;
 using RALRITIA.Setup.Installer.Domain;
