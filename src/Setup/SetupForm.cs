@@ -216,8 +216,8 @@ namespace RALRITIA.Setup
                 break;
                 case 1:
                     lblTitle.Text = selectedApplication.Name.Replace(" 4.0", "");
-                    btnRepair.Enabled = btnUpdate.Enabled = CheckForInstallations();
-                    remManifest = client?.GetRemoveManifest(selectedApplication.ID);
+                    btnRemove.Enabled = btnRepair.Enabled = btnUpdate.Enabled = CheckForInstallations();
+                    remManifest = GetRemoveManifest(selectedApplication.ID);
                     lblSubTitle.Text = "";
                     btnNext.Enabled = false;
                     break;
