@@ -1,0 +1,19 @@
+// Stands in for SQL Server: the ADO.NET provider factory that DbProviderFactories hands out for the invariant
+// name "Artisan.SqlServerStandIn" (registered in Setup.exe.config by stubs/start.sh).
+using System.Data.Common;
+
+namespace Artisan.SqlServerStandIn
+{
+    public sealed class StandInFactory : DbProviderFactory
+    {
+        public static readonly StandInFactory Instance = new StandInFactory();
+
+        public override DbConnection CreateConnection() => new StandInConnection();
+
+        public override DbCommand CreateCommand() => new StandInCommand();
+
+        public override DbParameter CreateParameter() => new StandInParameter();
+
+        public override DbConnectionStringBuilder CreateConnectionStringBuilder() => new DbConnectionStringBuilder();
+    }
+}
