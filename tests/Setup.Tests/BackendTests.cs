@@ -19,6 +19,9 @@ using RALRITIA.Setup;
 using RALRITIA.Setup.Domain;
 using Xunit;
 
+// The tests share HKLM (ApiUrl, windir, installations) and files next to Setup.exe: run them one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Setup.Tests
 {
 	/// <summary>

@@ -302,7 +302,7 @@ namespace Setup.Tests
         /// </summary>
         private SetupForm NewForm()
         {
-            SetRegistry(@"Software\Artisan\Installer", "ApiUrl", BackEnd.Value);
+            SetRegistry(@"Software\Artisan\Installer\", "ApiUrl", BackEnd.Value);
             var form = new SetupForm();
             restore.Add(form.Dispose);
             var handle = form.Handle;

@@ -296,9 +296,9 @@ namespace Setup.Tests
         {
             var log = Path.Combine(root, "sql.log");
             var oldLog = Environment.GetEnvironmentVariable("SQLSTANDIN_LOG");
-            var oldFactory = Read(@"SOFTWARE\Artisan\Installer", "DbFactory");
+            var oldFactory = Read(InstallerKey, "DbFactory");
             Environment.SetEnvironmentVariable("SQLSTANDIN_LOG", log);
-            Put(@"SOFTWARE\Artisan\Installer", "DbFactory", "Artisan.SqlServerStandIn");
+            Put(InstallerKey, "DbFactory", "Artisan.SqlServerStandIn");
             try
             {
                 var db = new InstallPart { Name = "Db", RegPath = "Db", InstallFiles = "db", DefaultInstallPath = @"Sites\$instance$", HasDb = true };
@@ -327,7 +327,7 @@ namespace Setup.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("SQLSTANDIN_LOG", oldLog);
-                Put(@"SOFTWARE\Artisan\Installer", "DbFactory", oldFactory);
+                Put(InstallerKey, "DbFactory", oldFactory);
             }
         }
 
