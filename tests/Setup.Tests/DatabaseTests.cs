@@ -21,6 +21,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static Setup.Tests.FormReflection;
 
 namespace Setup.Tests
 {
@@ -378,55 +379,14 @@ namespace Setup.Tests
         /// </summary>
         private SetupForm NewForm()
         {
-            var listener = new HttpListener();
-            var port = new Random().Next(20000, 40000);
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var context = listener.GetContext();
-                        var body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath.Contains("/applications") ? "[]" : "{}");
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-            SetRegistry(InstallerKey, "ApiUrl", string.Format("http://127.0.0.1:{0}/", port));
+            var listener = LocalBackEnd.Start(path => path.Contains("/applications") ? "[]" : "{}", out var url);
+            SetRegistry(InstallerKey, "ApiUrl", url);
             var form = new SetupForm();
             restore.Add(() => { form.Dispose(); listener.Close(); });
             var handle = form.Handle;
             SetField(form, "selectedGroup", group);
             SetField(form, "selectedApplication", app);
             return form;
-        }
-
-        private static FieldInfo FindField(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-
-        private static T Field<T>(object target, string name) => (T)FindField(target, name).GetValue(target);
-
-        private static void SetField(object target, string name, object value) => FindField(target, name).SetValue(target, value);
-
-        private static object Call(object target, string name, params object[] args)
-        {
-            try
-            {
-                return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
-        }
-
-        private class NoDirectoryIO : INBInstallerEngineIO
-        {
-            public void AddDirectorySecurity(string path, string account, FileSystemRights rights, AccessControlType type) { }
         }
     }
 }

@@ -20,6 +20,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
+using static Setup.Tests.FormReflection;
 
 namespace Setup.Tests
 {
@@ -278,21 +279,7 @@ namespace Setup.Tests
 
         private static readonly Lazy<string> BackEnd = new Lazy<string>(() =>
         {
-            var listener = new HttpListener();
-            var url = string.Format("http://127.0.0.1:{0}/", new Random().Next(20000, 40000));
-            listener.Prefixes.Add(url);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    var context = listener.GetContext();
-                    var body = Encoding.UTF8.GetBytes("[]");
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+            LocalBackEnd.Start(path => "[]", out var url);
             return url;
         });
 
@@ -309,30 +296,6 @@ namespace Setup.Tests
             SetField(form, "selectedGroup", group);
             SetField(form, "selectedApplication", app);
             return form;
-        }
-
-        private static FieldInfo FindField(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-
-        private static T Field<T>(object target, string name) => (T)FindField(target, name).GetValue(target);
-
-        private static void SetField(object target, string name, object value) => FindField(target, name).SetValue(target, value);
-
-        private static object Call(object target, string name, params object[] args)
-        {
-            try
-            {
-                return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
-        }
-
-        private class NoDirectoryIO : INBInstallerEngineIO
-        {
-            public void AddDirectorySecurity(string path, string account, FileSystemRights rights, AccessControlType type) { }
         }
     }
 }

@@ -333,26 +333,8 @@ namespace Setup.Tests
 
         private void NewForm()
         {
-            int port = new Random().Next(20000, 40000);
-            listener = new HttpListener();
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var context = listener.GetContext();
-                        var path = context.Request.Url.AbsolutePath.Trim('/');
-                        var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(routes.FirstOrDefault(r => path.StartsWith(r.Key)).Value));
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-            Put(InstallerKey, "ApiUrl", string.Format("http://127.0.0.1:{0}", port));
+            listener = LocalBackEnd.Start(path => JsonConvert.SerializeObject(routes.FirstOrDefault(r => path.Trim('/').StartsWith(r.Key)).Value), out var url);
+            Put(InstallerKey, "ApiUrl", url);
             form = new SetupForm();
             var handle = form.Handle;
             Set("selectedGroup", form.ApplicationGroups[0]);
