@@ -386,9 +386,20 @@ namespace Setup.Tests
         }
 
         // Starts a worker as the wizard does and pumps the window's messages (its ThreadUpdate calls) until it is done.
+        // Mono's WindowsFormsSynchronizationContext posts to the thread of the first control the process made, and xunit may run
+        // this test on another thread: the worker's completion is posted to the form, as the program's one UI thread gets it.
         private void RunWorker(string worker, string start)
         {
-            Call(start);
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+            try
+            {
+                Call(start);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
             var until = DateTime.Now.AddSeconds(60);
             while (Field<BackgroundWorker>(worker).IsBusy && DateTime.Now < until)
             {
@@ -396,6 +407,15 @@ namespace Setup.Tests
                 Thread.Sleep(10);
             }
             Assert.False(Field<BackgroundWorker>(worker).IsBusy, worker + " did not finish");
+        }
+
+        private class FormContext : SynchronizationContext
+        {
+            private readonly Control control;
+
+            public FormContext(Control control) => this.control = control;
+
+            public override void Post(SendOrPostCallback callback, object state) => control.BeginInvoke(callback, new[] { state });
         }
 
         private void AssertCompleted()
