@@ -22,6 +22,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static Setup.Tests.FormReflection;
+using static Setup.Tests.TestRegistry;
 
 namespace Setup.Tests
 {
@@ -51,7 +52,7 @@ namespace Setup.Tests
             Directory.CreateDirectory(dir);
             log = Path.Combine(dir, "sql.log");
             Environment.SetEnvironmentVariable("SQLSTANDIN_LOG", log);
-            SetRegistry(InstallerKey, "DbFactory", "Artisan.SqlServerStandIn");
+            SetRegistry(restore, InstallerKey, "DbFactory", "Artisan.SqlServerStandIn");
         }
 
         public void Dispose()
@@ -281,12 +282,12 @@ namespace Setup.Tests
         [Fact]
         public void DbHelper_ReadsServersAndDrivers_AndPicksTheOleDbProvider()
         {
-            SetRegistry(@"SOFTWARE\Microsoft\Microsoft SQL Server", "InstalledInstances", new[] { "MSSQLSERVER", "SQLEXPRESS" });
-            SetRegistry(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 17 for SQL Server", "Installed");
-            SetRegistry(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 18 for SQL Server", "Installed");
-            SetRegistry(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "SQL Server", "Installed");
-            SetRegistry(@"SOFTWARE\WOW6432Node\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 17 for SQL Server", null);
-            SetRegistry(@"SOFTWARE\WOW6432Node\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 18 for SQL Server", null);
+            SetRegistry(restore, @"SOFTWARE\Microsoft\Microsoft SQL Server", "InstalledInstances", new[] { "MSSQLSERVER", "SQLEXPRESS" });
+            SetRegistry(restore, @"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 17 for SQL Server", "Installed");
+            SetRegistry(restore, @"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 18 for SQL Server", "Installed");
+            SetRegistry(restore, @"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers", "SQL Server", "Installed");
+            SetRegistry(restore, @"SOFTWARE\WOW6432Node\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 17 for SQL Server", null);
+            SetRegistry(restore, @"SOFTWARE\WOW6432Node\ODBC\ODBCINST.INI\ODBC Drivers", "ODBC Driver 18 for SQL Server", null);
             const string msOleDbSql = @"SOFTWARE\Classes\CLSID\{5A23DE84-1D7B-4A16-8DED-B29C09CB648D}";
             var hadMsOleDbSql = Registry.GetValue(Hklm + msOleDbSql, "", null);
             restore.Add(() =>
@@ -358,29 +359,13 @@ namespace Setup.Tests
             }
         }
 
-        private void SetRegistry(string key, string name, object value)
-        {
-            var old = Registry.GetValue(Hklm + key, name, null);
-            restore.Add(() => Put(key, name, old));
-            Put(key, name, value);
-        }
-
-        private static void Put(string key, string name, object value)
-        {
-            using (var k = Registry.LocalMachine.CreateSubKey(key))
-            {
-                if (value == null) k.DeleteValue(name, false);
-                else k.SetValue(name, value);
-            }
-        }
-
         /// <summary>
         /// The real SetupForm, its back-end a local listener answering every call with an empty list or object, the test's application selected.
         /// </summary>
         private SetupForm NewForm()
         {
             var listener = LocalBackEnd.Start(path => path.Contains("/applications") ? "[]" : "{}", out var url);
-            SetRegistry(InstallerKey, "ApiUrl", url);
+            SetRegistry(restore, InstallerKey, "ApiUrl", url);
             var form = new SetupForm();
             restore.Add(() => { form.Dispose(); listener.Close(); });
             var handle = form.Handle;

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
 using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
+using Microsoft.Win32;
 using RALRITIA.Common.Infrastructure;
 
 namespace Setup.Tests
@@ -30,6 +32,30 @@ namespace Setup.Tests
             {
                 throw ex.InnerException;
             }
+        }
+    }
+
+    /// <summary>
+    /// Writes HKLM values for a test, and gives them back afterwards.
+    /// </summary>
+    internal static class TestRegistry
+    {
+        /// <summary>Sets the value, or deletes it when <paramref name="value"/> is null</summary>
+        internal static void Put(string key, string name, object value)
+        {
+            using (var k = Registry.LocalMachine.CreateSubKey(key))
+            {
+                if (value == null) k.DeleteValue(name, false);
+                else k.SetValue(name, value);
+            }
+        }
+
+        /// <summary>Puts the value and adds to <paramref name="restore"/> what puts the old one back</summary>
+        internal static void SetRegistry(List<Action> restore, string key, string name, object value)
+        {
+            var old = Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + key, name, null);
+            restore.Add(() => Put(key, name, old));
+            Put(key, name, value);
         }
     }
 

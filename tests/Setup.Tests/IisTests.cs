@@ -21,6 +21,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 using static Setup.Tests.FormReflection;
+using static Setup.Tests.TestRegistry;
 
 namespace Setup.Tests
 {
@@ -69,9 +70,9 @@ namespace Setup.Tests
         [Fact]
         public void SelectingAnApplication_ShowsRequirements_AndBlocksWhenMissing()
         {
-            SetRegistry(Components, "ASPNET45", 1);
-            SetRegistry(Components, "CGI", null);
-            SetRegistry(Ndp4, "Release", 528040);
+            SetRegistry(restore, Components, "ASPNET45", 1);
+            SetRegistry(restore, Components, "CGI", null);
+            SetRegistry(restore, Ndp4, "Release", 528040);
             var manifest = new InstallManifest
             {
                 PreRequirements = InstallPreRequirements.AspNet4 | InstallPreRequirements.CGI,
@@ -93,7 +94,7 @@ namespace Setup.Tests
             Assert.Contains(".NET Framework 4.8: Installed", text);
             Assert.Contains(".NET Framework 4.9: Missing (recommended)", text);
             Assert.False((bool)Call(form, "CheckPreRequierments"));
-            SetRegistry(Components, "CGI", 1);
+            SetRegistry(restore, Components, "CGI", 1);
             Assert.True((bool)Call(form, "CheckPreRequierments"));
         }
 
@@ -261,22 +262,6 @@ namespace Setup.Tests
 
         private static string Attr(XmlDocument doc, string xpath) => doc.SelectSingleNode(xpath)?.Value;
 
-        private void SetRegistry(string key, string name, object value)
-        {
-            var old = Registry.GetValue(Hklm + key, name, null);
-            restore.Add(() => Put(key, name, old));
-            Put(key, name, value);
-        }
-
-        private static void Put(string key, string name, object value)
-        {
-            using (var k = Registry.LocalMachine.CreateSubKey(key))
-            {
-                if (value == null) k.DeleteValue(name, false);
-                else k.SetValue(name, value);
-            }
-        }
-
         private static readonly Lazy<string> BackEnd = new Lazy<string>(() =>
         {
             LocalBackEnd.Start(path => "[]", out var url);
@@ -289,7 +274,7 @@ namespace Setup.Tests
         /// </summary>
         private SetupForm NewForm()
         {
-            SetRegistry(@"Software\Artisan\Installer\", "ApiUrl", BackEnd.Value);
+            SetRegistry(restore, @"Software\Artisan\Installer\", "ApiUrl", BackEnd.Value);
             var form = new SetupForm();
             restore.Add(form.Dispose);
             var handle = form.Handle;

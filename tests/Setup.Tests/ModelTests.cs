@@ -20,6 +20,8 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
+using static Setup.Tests.FormReflection;
+using static Setup.Tests.TestRegistry;
 
 namespace Setup.Tests
 {
@@ -353,17 +355,6 @@ namespace Setup.Tests
             }
         }
 
-        private static void Put(string key, string name, object value)
-        {
-            using (var k = Registry.LocalMachine.CreateSubKey(key))
-            {
-                if (value == null)
-                    k.DeleteValue(name, false);
-                else
-                    k.SetValue(name, value);
-            }
-        }
-
         private static object Read(string key, string name)
         {
             using (var k = Registry.LocalMachine.OpenSubKey(key))
@@ -424,22 +415,10 @@ namespace Setup.Tests
             Assert.Contains(8, Field<List<int>>("tabOrder"));
         }
 
-        private static FieldInfo FindField(string name) => typeof(SetupForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        private T Field<T>(string name) => FormReflection.Field<T>(form, name);
 
-        private T Field<T>(string name) => (T)FindField(name).GetValue(form);
+        private void Set(string name, object value) => SetField(form, name, value);
 
-        private void Set(string name, object value) => FindField(name).SetValue(form, value);
-
-        private object Call(string name, params object[] args)
-        {
-            try
-            {
-                return typeof(SetupForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(form, args);
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
-        }
+        private object Call(string name, params object[] args) => FormReflection.Call(form, name, args);
     }
 }
