@@ -22,7 +22,7 @@ namespace RALRITIA.Setup.Installer.IO
             => Remove(part, part.Upgrade?.DirectoriesToRemove, installation.Path);
 
         public void CleanData(InstallPart part)
-            => Remove(part, part.Upgrade?.DataDirectoriesToRemove, string.IsNullOrWhiteSpace(installation.DataPath) ? installation.Path : installation.DataPath);
+            => Remove(part, part.Upgrade?.DataDirectoriesToRemove, installation.DataRoot);
 
         private void Remove(InstallPart part, string[] directories, string root)
         {

@@ -24,7 +24,7 @@ namespace RALRITIA.Setup.Installer.IO
             => Move(part, part.Upgrade?.DirectoriesToMove, source.Path, destination.Path);
 
         public void MoveData(InstallPart part)
-            => Move(part, part.Upgrade?.DataDirectoriesToMove, DataRoot(source), DataRoot(destination));
+            => Move(part, part.Upgrade?.DataDirectoriesToMove, source.DataRoot, destination.DataRoot);
 
         private void Move(InstallPart part, InstallUpgradeDirectory[] directories, string sourceRoot, string destinationRoot)
         {
@@ -50,8 +50,5 @@ namespace RALRITIA.Setup.Installer.IO
                 form.DeleteDirectory(from, true);
             }
         }
-
-        private static string DataRoot(InstallationInformation installation)
-            => string.IsNullOrWhiteSpace(installation.DataPath) ? installation.Path : installation.DataPath;
     }
 }

@@ -14,6 +14,9 @@ namespace RALRITIA.Setup.Installer.Domain
 
         public string DataPath { get; }
 
+        /// <summary>The folder a part's data directories are under: the data path, or the install path when there is none</summary>
+        public string DataRoot => string.IsNullOrWhiteSpace(DataPath) ? Path : DataPath;
+
         public string ConnectionString { get; set; }
 
         public InstallationIISInformation IISInformation { get; set; }
