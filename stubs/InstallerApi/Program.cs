@@ -122,7 +122,7 @@ static class Program
 		return version;
 	}
 
-	/// <summary>The install manifest of the target version whose database parts carry the update scripts of the versions after 'from' up to 'to'</summary>
+	/// <summary>The install manifest of the target version without its properties, whose database parts carry the update scripts of the versions after 'from' up to 'to'</summary>
 	static InstallManifest UpdateManifest(int appId, int fromVersionId, int toVersionId, int betaId)
 	{
 		Version(appId, toVersionId, betaId);
@@ -135,8 +135,13 @@ static class Program
 				scripts.Append(File.ReadAllText(file).TrimEnd()).Append("\r\n");
 		}
 		foreach (InstallPart part in manifest.Parts)
+		{
+			// an update carries its scripts, not the install-time properties and property scripts
+			part.Properties = null;
+			part.PropertyScripts = null;
 			if (part.HasDb)
 				part.Script = scripts.ToString();
+		}
 		return manifest;
 	}
 
