@@ -65,9 +65,12 @@ namespace RALRITIA.InstallerApi
 			return Get<RemoveManifest>(string.Format("remove/{0}", applicationId));
 		}
 
+		/// <summary>
+		/// Redeems an update code, null when the back-end cannot be reached
+		/// </summary>
 		public InstallerBetaAppGroupContract GetBetaVersion(string betaCode)
 		{
-			return Get<InstallerBetaAppGroupContract>("beta/" + Uri.EscapeDataString(betaCode));
+			return GetOrNull<InstallerBetaAppGroupContract>("beta/" + Uri.EscapeDataString(betaCode));
 		}
 
 		/// <summary>
