@@ -34,7 +34,7 @@ namespace RALRITIA.Setup
 
         private void InitializeComponent()
         {
-            cbxSkipWriteAccess = new CheckBox { Text = "Skip granting write access on update", Location = new Point(12, 12), Width = 300 };
+            cbxSkipWriteAccess = new CheckBox { Text = "Skip granting write access on update", Checked = true, Location = new Point(12, 12), Width = 300 };
             cbxVerboseDbScripts = new CheckBox { Text = "Verbose database scripts", Location = new Point(12, 40), Width = 300 };
             cbxEnableSSPI = new CheckBox { Text = "Enable Windows authentication for databases", Location = new Point(12, 68), Width = 300 };
             Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(156, 106), Width = 75 };
