@@ -9,11 +9,5 @@ namespace Artisan.SqlServerStandIn
         public static readonly StandInFactory Instance = new StandInFactory();
 
         public override DbConnection CreateConnection() => new StandInConnection();
-
-        public override DbCommand CreateCommand() => new StandInCommand();
-
-        public override DbParameter CreateParameter() => new StandInParameter();
-
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() => new DbConnectionStringBuilder();
     }
 }
