@@ -9,12 +9,12 @@ namespace RALRITIA.Setup.Forms
     /// </summary>
     public class UpgradeSettings : Form
     {
-        private readonly ComboBox _installPathCombo;
+        private readonly ComboBox installPathCombo;
         private TextBox tbxInstallPath;
 
         public UpgradeSettings(UpdateInfo info, ComboBox installPathCombo)
         {
-            _installPathCombo = installPathCombo;
+            this.installPathCombo = installPathCombo;
             InitializeComponent(info);
         }
 
@@ -23,7 +23,7 @@ namespace RALRITIA.Setup.Forms
         /// </summary>
         public void Flush()
         {
-            _installPathCombo.Text = tbxInstallPath.Text;
+            installPathCombo.Text = tbxInstallPath.Text;
         }
 
         private void InitializeComponent(UpdateInfo info)

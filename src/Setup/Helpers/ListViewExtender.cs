@@ -8,41 +8,41 @@ namespace RALRITIA.Setup.Helpers
     /// </summary>
     public class ListViewExtender
     {
-        private readonly ListView _listView;
-        private readonly Dictionary<int, ListViewButtonColumn> _columns = new Dictionary<int, ListViewButtonColumn>();
+        private readonly ListView listView;
+        private readonly Dictionary<int, ListViewButtonColumn> columns = new Dictionary<int, ListViewButtonColumn>();
 
         public ListViewExtender(ListView listView)
         {
-            _listView = listView;
+            this.listView = listView;
             // Clicks on sub-items only hit a row when the whole row is selectable.
-            _listView.FullRowSelect = true;
-            _listView.MouseClick += ListView_MouseClick;
-            _listView.ColumnWidthChanging += ListView_ColumnWidthChanging;
+            listView.FullRowSelect = true;
+            listView.MouseClick += ListView_MouseClick;
+            listView.ColumnWidthChanging += ListView_ColumnWidthChanging;
         }
 
         public void AddColumn(ListViewButtonColumn column)
         {
-            _columns[column.ColumnIndex] = column;
+            columns[column.ColumnIndex] = column;
         }
 
         private void ListView_MouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button != MouseButtons.Left)
                 return;
-            ListViewHitTestInfo hit = _listView.HitTest(e.Location);
+            ListViewHitTestInfo hit = listView.HitTest(e.Location);
             if (hit.Item == null || hit.SubItem == null)
                 return;
             ListViewButtonColumn column;
-            if (_columns.TryGetValue(hit.Item.SubItems.IndexOf(hit.SubItem), out column))
+            if (columns.TryGetValue(hit.Item.SubItems.IndexOf(hit.SubItem), out column))
                 column.OnClick(hit.Item);
         }
 
         private void ListView_ColumnWidthChanging(object sender, ColumnWidthChangingEventArgs e)
         {
             ListViewButtonColumn column;
-            if (_columns.TryGetValue(e.ColumnIndex, out column) && column.FixedWidth)
+            if (columns.TryGetValue(e.ColumnIndex, out column) && column.FixedWidth)
             {
-                e.NewWidth = _listView.Columns[e.ColumnIndex].Width;
+                e.NewWidth = listView.Columns[e.ColumnIndex].Width;
                 e.Cancel = true;
             }
         }
