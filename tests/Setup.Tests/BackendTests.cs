@@ -34,21 +34,27 @@ namespace Setup.Tests
 		[CollectionDefinition("Backend", DisableParallelization = true)]
 		public class BackendCollection { }
 
-		/// <summary>The stand-in process, built when missing</summary>
+		/// <summary>The stand-in process, built when missing, answering from its sample data or the given data folder</summary>
 		public class StandIn : IDisposable
 		{
 			public static readonly string Stubs = FindStubs();
 			public readonly string Url;
+			protected readonly string Data;
 			readonly Process process;
 
-			public StandIn()
+			public StandIn() : this(Path.Combine(Stubs, "InstallerApi", "data"))
+			{
+			}
+
+			protected StandIn(string data)
 			{
 				string exe = Path.Combine(Stubs, "InstallerApi", "bin", "Debug", "net48", "InstallerApi.exe");
 				if (!File.Exists(exe))
 					Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(Stubs, "InstallerApi", "InstallerApi.csproj") + "\"") { UseShellExecute = false }).WaitForExit();
 				int port = FreePort();
 				bool mono = Type.GetType("Mono.Runtime") != null;
-				string args = port + " \"" + Path.Combine(Stubs, "InstallerApi", "data") + "\"";
+				Data = data;
+				string args = port + " \"" + data + "\"";
 				process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args) { UseShellExecute = false, RedirectStandardOutput = true });
 				var ready = new ManualResetEventSlim();
 				process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("listening")) ready.Set(); };
@@ -61,7 +67,7 @@ namespace Setup.Tests
 				Url = "http://127.0.0.1:" + port;
 			}
 
-			public void Dispose()
+			public virtual void Dispose()
 			{
 				process.Kill();
 				process.WaitForExit();

@@ -121,12 +121,9 @@ namespace Setup.Tests
         [Fact]
         public void Remove_DropsDatabase_UnlessKeepDatabaseIsTicked()
         {
-            var stubs = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(stubs.FullName, "stubs", "applicationHost.config")))
-                stubs = stubs.Parent;
             var config = Path.Combine(dir, "Windows", "System32", "inetsrv", "config");
             Directory.CreateDirectory(config);
-            File.Copy(Path.Combine(stubs.FullName, "stubs", "applicationHost.config"), Path.Combine(config, "applicationHost.config"));
+            File.Copy(Path.Combine(BackendTests.StandIn.Stubs, "applicationHost.config"), Path.Combine(config, "applicationHost.config"));
             var oldWindir = Environment.GetEnvironmentVariable("windir");
             restore.Add(() => Environment.SetEnvironmentVariable("windir", oldWindir));
             Environment.SetEnvironmentVariable("windir", Path.Combine(dir, "Windows"));
@@ -152,38 +149,6 @@ namespace Setup.Tests
                 Assert.Null(Registry.LocalMachine.OpenSubKey(AppKey + @"\inst1"));
                 Assert.Equal(!keep, Log().Contains("USE master\r\nALTER DATABASE [Shop] set single_user with rollback immediate\r\nDROP DATABASE [Shop]"));
             }
-        }
-
-        [Fact]
-        public void RepairChange_ShowsStoredConnection_AndStoresTheNewOneEncrypted()
-        {
-            var form = NewForm();
-            using (var key = Registry.LocalMachine.CreateSubKey(AppKey + @"\inst1\Db"))
-                key.SetValue("ConnectionString", NBConnectionStringHelper.Encrypt(cs, "inst1"));
-            var info = new UpdateInfo();
-            info.Instances.Add("inst1");
-            Field<ComboBox>(form, "ddlRepairInstallation").Items.Add(info);
-            Field<ComboBox>(form, "ddlRepairInstallation").SelectedIndex = 0;
-            var item = Field<ListView>(form, "lvRepairInstances").Items.Add("<Default Web Site>/shop");
-            string shownServer = null;
-            var timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                var dialog = Application.OpenForms.OfType<ChangeDbDlg>().FirstOrDefault();
-                if (dialog == null) return;
-                timer.Stop();
-                var server = Field<ComboBox>(dialog, "ddlServer");
-                shownServer = server.Text;
-                server.Text = "db2";
-                dialog.DialogResult = DialogResult.OK;
-            };
-            timer.Start();
-
-            Call(form, "buttonAction_Click", null, new ListViewColumnMouseEventArgs(item));
-
-            Assert.Equal("db1", shownServer);
-            var stored = (string)Registry.GetValue(Hklm + AppKey + @"\inst1\Db", "ConnectionString", null);
-            Assert.Equal(DbHelper.BuildOleDbConnectionString("db2", "Shop", "sa", "pw", false, ""), NBConnectionStringHelper.Decrypt(stored, "inst1"));
         }
 
         [Fact]
@@ -242,24 +207,6 @@ namespace Setup.Tests
             AssertInOrder(Log(), "PRINT 'one'\r\n\nGO", "RAISERROR('broken', 16, 1)", "PRINT 'GOOD'\n\nGO");
             Assert.Contains("RAISERROR('broken', 16, 1)", errorLog.ToString());
             Assert.DoesNotContain("PRINT", errorLog.ToString());
-        }
-
-        [Fact]
-        public void CompareTables_FindsNewAndAlteredColumnsAndChangedKeys_IgnoresMinorDifferences()
-        {
-            var fromFile = new NBDbTableCollection { Table("Orders", Column(1, "ID", OleDbType.Integer, key: true), Column(2, "Code", OleDbType.WChar, 40, key: true),
-                Column(3, "Note", OleDbType.WChar, 200), Column(4, "Total", OleDbType.Double)) };
-            var fromDb = new NBDbTableCollection { Table("orders", Column(1, "ID", OleDbType.Integer, key: true), Column(3, "Code", OleDbType.WChar, 40), Column(2, "Note", OleDbType.WChar, 100)) };
-            fromDb[0].PrimaryKey = "PK_orders_old";
-
-            var result = new NBDatabaseManager().CompareTables(fromFile, fromDb);
-
-            Assert.Empty(result.NewTables);
-            Assert.Equal("ALTER TABLE [dbo].[Orders] ADD  [Total] [float] NULL", result.GetNewColumnScript().Split('\n')[0].TrimEnd('\r'));
-            Assert.Equal(new[] { "Note" }, result.AlteredTables.Single().Columns.Select(c => c.Name));
-            Assert.Contains("ALTER COLUMN  [Note] [nvarchar](200) NULL", result.GetAlteredColumnScript());
-            Assert.Contains("DROP CONSTRAINT [PK_orders_old]", result.GetPrimaryKeyScript());
-            Assert.Contains("ADD CONSTRAINT [PK_Orders] PRIMARY KEY ([ID],[Code])", result.GetPrimaryKeyScript());
         }
 
         [Fact]

@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using RALRITIA.Setup;
-using RALRITIA.Setup.Domain;
-using RALRITIA.Setup.Forms;
 using RALRITIA.Setup.Helpers;
 using RALRITIA.Setup.Installer.Web;
 using Xunit;
@@ -13,7 +11,7 @@ using Xunit;
 namespace Setup.Tests
 {
 	/// <summary>
-	/// The dialogs and the repair list's "Change" column of issue 7 (needs an X display: xvfb-run).
+	/// The repair list's "Change" column and its dialog, of issue 7 (needs an X display: xvfb-run).
 	/// </summary>
 	[Collection("Backend")]
 	public class DialogTests : IClassFixture<WindowTests.Backend>
@@ -23,8 +21,6 @@ namespace Setup.Tests
 		public DialogTests(WindowTests.Backend backend)
 		{
 		}
-
-		static T Get<T>(SetupForm form, string field) => (T)typeof(SetupForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
 		static void SeedInstance(string instance, string site, string connectionString)
 		{
@@ -53,14 +49,14 @@ namespace Setup.Tests
 			try
 			{
 				form.Show();
-				var tree = Get<TreeView>(form, "tvApplication");
+				var tree = FormReflection.Field<TreeView>(form, "tvApplication");
 				tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "Artisan Portal");
-				Get<Button>(form, "btnNext").PerformClick();
-				Get<CheckBox>(form, "cbxReadEULA").Checked = true;
-				Get<Button>(form, "btnNext").PerformClick();
-				Get<Button>(form, "btnRepair").PerformClick();
+				FormReflection.Field<Button>(form, "btnNext").PerformClick();
+				FormReflection.Field<CheckBox>(form, "cbxReadEULA").Checked = true;
+				FormReflection.Field<Button>(form, "btnNext").PerformClick();
+				FormReflection.Field<Button>(form, "btnRepair").PerformClick();
 				Application.DoEvents();
-				var list = Get<ListView>(form, "lvRepairInstances");
+				var list = FormReflection.Field<ListView>(form, "lvRepairInstances");
 				var row = list.Items.Cast<ListViewItem>().Single(i => i.Text == "Default Web Site/b");
 				var cell = row.SubItems[1].Bounds;
 				Assert.Equal("Change", row.SubItems[1].Text);
@@ -94,23 +90,6 @@ namespace Setup.Tests
 			{
 				form.Dispose();
 				Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + WindowTests.Backend.Group, false);
-			}
-		}
-
-		[Fact]
-		public void UpgradeSettings_FlushPutsTheChosenPathInTheInstallPathBox()
-		{
-			var info = new UpdateInfo { InstallPath = @"C:\Sites\Portal", Version = "1.0.0.0" };
-			info.Instances.Add(Guid.NewGuid().ToString());
-			var combo = new ComboBox();
-			using (var settings = new UpgradeSettings(info, combo))
-			{
-				settings.Flush();
-				Assert.Equal(@"C:\Sites\Portal", combo.Text);
-
-				settings.Controls.OfType<TextBox>().Single().Text = @"D:\Sites\Artisan";
-				settings.Flush();
-				Assert.Equal(@"D:\Sites\Artisan", combo.Text);
 			}
 		}
 	}

@@ -52,10 +52,7 @@ namespace Setup.Tests
             var configDir = Path.Combine(dir, "Windows", "System32", "inetsrv", "config");
             Directory.CreateDirectory(configDir);
             config = Path.Combine(configDir, "applicationHost.config");
-            var stubs = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(stubs.FullName, "stubs", "applicationHost.config")))
-                stubs = stubs.Parent;
-            File.Copy(Path.Combine(stubs.FullName, "stubs", "applicationHost.config"), config);
+            File.Copy(Path.Combine(BackendTests.StandIn.Stubs, "applicationHost.config"), config);
             Environment.SetEnvironmentVariable("windir", Path.Combine(dir, "Windows"));
         }
 

@@ -69,7 +69,12 @@ namespace Setup.Tests
 			var file = Path.Combine(dir, "Structure.db");
 			Model().SaveToFile(file);
 
-			var result = new NBDatabaseManager().CompareTables(NBDbTableCollection.LoadFromFile(file), Current());
+			var current = Current();
+			current[0].Name = "customers";
+			current[0].PrimaryKey = "PK_customers_old";
+			current[0].Columns[2].IsKey = true;
+
+			var result = new NBDatabaseManager().CompareTables(NBDbTableCollection.LoadFromFile(file), current);
 
 			Assert.Contains("CREATE TABLE [dbo].[Orders] (\n [Id] [int] IDENTITY(1,1) NOT NULL,", result.GetCreateTableScript());
 			Assert.Contains(", PRIMARY KEY CLUSTERED ( [Id] )", result.GetCreateTableScript());
@@ -78,7 +83,9 @@ namespace Setup.Tests
 			var altered = result.GetAlteredColumnScript();
 			Assert.Contains("ALTER TABLE [dbo].[Customers] ALTER COLUMN  [Name] [nvarchar](200) NOT NULL", altered);
 			Assert.DoesNotContain("[Note]", altered); // a shorter model column is only a minor difference
-			Assert.DoesNotContain("Customers", result.GetCreateTableScript());
+			Assert.DoesNotContain("Customers", result.GetCreateTableScript()); // table names match in any case
+			Assert.Contains("ALTER TABLE [dbo].[Customers] DROP CONSTRAINT [PK_customers_old]", result.GetPrimaryKeyScript());
+			Assert.Contains("ADD CONSTRAINT [PK_Customers] PRIMARY KEY ([Id])", result.GetPrimaryKeyScript());
 		}
 
 		[Fact]

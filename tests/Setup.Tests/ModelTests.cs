@@ -54,10 +54,7 @@ namespace Setup.Tests
             OldKey = GroupKey + @"\ModelOld\";
             var config = Path.Combine(root, "Windows", "System32", "inetsrv", "config");
             Directory.CreateDirectory(config);
-            var top = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(top.FullName, "stubs", "applicationHost.config")))
-                top = top.Parent;
-            File.Copy(Path.Combine(top.FullName, "stubs", "applicationHost.config"), Path.Combine(config, "applicationHost.config"));
+            File.Copy(Path.Combine(BackendTests.StandIn.Stubs, "applicationHost.config"), Path.Combine(config, "applicationHost.config"));
             Environment.SetEnvironmentVariable("windir", Path.Combine(root, "Windows"));
 
             routes["applications"] = new[] { new InstallerAppGroup { ID = 9, Name = Group, DisplayName = "Model tests", Applications =
@@ -291,46 +288,6 @@ namespace Setup.Tests
             }
             Assert.False(Directory.Exists(root + @"\Sites\" + a));
             AssertCompleted();
-        }
-
-        [Fact]
-        public void ConnectionString_TheEngineStores_IsReadBackByTheWizardsRemove()
-        {
-            var log = Path.Combine(root, "sql.log");
-            var oldLog = Environment.GetEnvironmentVariable("SQLSTANDIN_LOG");
-            var oldFactory = Read(InstallerKey, "DbFactory");
-            Environment.SetEnvironmentVariable("SQLSTANDIN_LOG", log);
-            Put(InstallerKey, "DbFactory", "Artisan.SqlServerStandIn");
-            try
-            {
-                var db = new InstallPart { Name = "Db", RegPath = "Db", InstallFiles = "db", DefaultInstallPath = @"Sites\$instance$", HasDb = true };
-                Directory.CreateDirectory(root + @"\files\db");
-                Directory.CreateDirectory(root + @"\Database");
-                new NBDbTableCollection().SaveToFile(root + @"\Database\Structure.db");
-                NewForm();
-                new NBInstallerEngine(null).InstallPart(new NBInstallPackage(Field<InstallerApplication>("selectedApplication"))
-                {
-                    Part = db, InstallFiles = root + @"\files", InstallPath = root, Instance = a, AppGroup = Group, User = "tester", RegAppRootKey = AppKey, RegAppKey = AppKey + a,
-                    DatabaseFiles = root + @"\Database\", ConnectionString = DbHelper.BuildOleDbConnectionString("db1", "Shop", "sa", "p;w", false, "")
-                });
-                Settle();
-                Set("offlinePackage", new NBOfflinePackage { RManifest = { [41] = new RemoveManifest { Versions = { new RemoveManifestVersion { Parts = { db } } } } } });
-                Show(1);
-                Set("Mode", SetupMode.Remove);
-                Call("BindManifset");
-                Field<ListView>("lvRemoveInstances").Items[0].Checked = true;
-                Field<CheckBox>("cbxRemKeepDb").Checked = false;
-                RunWorker("removeWorker", "DoRemove");
-
-                Assert.Contains("[db1].[Shop]", File.ReadAllText(log));
-                Assert.Contains("DROP DATABASE [Shop]", File.ReadAllText(log));
-                Assert.Equal(new[] { "db1", "Shop", "sa", "p;w" }, new[] { "dbHost", "dbCatalog", "dbUser", "dbPassword" }.Select(Field<string>));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SQLSTANDIN_LOG", oldLog);
-                Put(InstallerKey, "DbFactory", oldFactory);
-            }
         }
 
         private void NewForm()

@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -22,25 +20,22 @@ namespace Setup.Tests
 	[Collection("Backend")]
 	public class WindowTests : IClassFixture<WindowTests.Backend>, IDisposable
 	{
-		/// <summary>The back-end stand-in on a free port, named by the ApiUrl registry value for the duration</summary>
-		public class Backend : IDisposable
+		/// <summary>The back-end stand-in on a copy of its data, named by the ApiUrl registry value for the duration</summary>
+		public class Backend : BackendTests.StandIn
 		{
 			public const string Group = "WindowTestsGroup";
-			const string InstallerKey = @"Software\Artisan\Installer\";	// as SetupForm.GetApiUrl opens it
-			readonly string data = Path.Combine(Path.GetTempPath(), "window-" + Guid.NewGuid().ToString("N"));
-			readonly Process process;
-			readonly object oldUrl;
+			readonly List<Action> restore = new List<Action>();
 
-			public Backend()
+			public Backend() : base(CopyOfData())
 			{
-				string stubs = AppDomain.CurrentDomain.BaseDirectory;
-				while (!Directory.Exists(Path.Combine(stubs, "stubs", "InstallerApi")))
-					stubs = Path.GetDirectoryName(stubs.TrimEnd('/', '\\'));
-				stubs = Path.Combine(stubs, "stubs");
-				string exe = Path.Combine(stubs, "InstallerApi", "bin", "Debug", "net48", "InstallerApi.exe");
-				if (!File.Exists(exe))
-					Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(stubs, "InstallerApi", "InstallerApi.csproj") + "\"") { UseShellExecute = false }).WaitForExit();
-				string source = Path.Combine(stubs, "InstallerApi", "data");
+				TestRegistry.SetRegistry(restore, @"Software\Artisan\Installer\", "ApiUrl", Url);	// as SetupForm.GetApiUrl opens it
+			}
+
+			/// <summary>The sample data with its group renamed</summary>
+			static string CopyOfData()
+			{
+				string data = Path.Combine(Path.GetTempPath(), "window-" + Guid.NewGuid().ToString("N"));
+				string source = Path.Combine(Stubs, "InstallerApi", "data");
 				foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
 				{
 					string copy = data + file.Substring(source.Length);
@@ -49,43 +44,14 @@ namespace Setup.Tests
 				}
 				string groups = Path.Combine(data, "groups.json");
 				File.WriteAllText(groups, File.ReadAllText(groups).Replace("\"Name\": \"Artisan\"", "\"Name\": \"" + Group + "\""));
-
-				var listener = new TcpListener(IPAddress.Loopback, 0);
-				listener.Start();
-				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-				listener.Stop();
-				process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + data + "\"") { UseShellExecute = false });
-				for (int tries = 0; ; tries++)
-				{
-					try
-					{
-						using (new TcpClient("127.0.0.1", port))
-							break;
-					}
-					catch (SocketException) when (tries < 100 && !process.HasExited)
-					{
-						System.Threading.Thread.Sleep(200);
-					}
-				}
-				using (var key = Registry.LocalMachine.CreateSubKey(InstallerKey))
-				{
-					oldUrl = key.GetValue("ApiUrl");
-					key.SetValue("ApiUrl", "http://127.0.0.1:" + port);
-				}
+				return data;
 			}
 
-			public void Dispose()
+			public override void Dispose()
 			{
-				using (var key = Registry.LocalMachine.CreateSubKey(InstallerKey))
-				{
-					if (oldUrl != null)
-						key.SetValue("ApiUrl", oldUrl);
-					else
-						key.DeleteValue("ApiUrl", false);
-				}
-				process.Kill();
-				process.WaitForExit();
-				Directory.Delete(data, true);
+				restore.ForEach(r => r());
+				base.Dispose();
+				Directory.Delete(Data, true);
 				Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + Group, false);
 			}
 		}
@@ -107,7 +73,7 @@ namespace Setup.Tests
 			Registry.LocalMachine.DeleteSubKeyTree(PortalKey + instance, false);	// only this test's key: Mono keeps the opened ones
 		}
 
-		T Get<T>(string field) => (T)typeof(SetupForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		T Get<T>(string field) => FormReflection.Field<T>(form, field);
 
 		int Page => Get<TabControl>("tabWizard").SelectedIndex;
 
