@@ -106,7 +106,7 @@ namespace Setup.Tests
 			return port;
 		}
 
-		// Job 1: the groups and applications (what ApplicationGroups, SetAppInfo and the mode page ask); null with the back-end down.
+		// Job 1: the groups and applications (what ApplicationGroups, SetAppInfo and the mode page ask); null with the back-end down, as for an update code.
 		[Fact]
 		public void ListsApplicationsFromTheBackEnd_AndNullWhenItIsDown()
 		{
@@ -128,6 +128,7 @@ namespace Setup.Tests
 			var down = new InstallerApiClient("http://127.0.0.1:" + FreePort());
 			Assert.Null(down.GetApplications());
 			Assert.Null(down.GetInternalApplications());
+			Assert.Null(down.GetBetaVersion("BETA2026"));
 		}
 
 		// Job 2: the package is downloaded with progress into the cache file name the form uses, then unpacked as verifyFilesWorker_DoWork does.

@@ -236,12 +236,12 @@ namespace Setup.Tests
 
 			var adv = WithDialog(() => onKeyDown.Invoke(form, new object[] { new KeyEventArgs(Keys.Control | Keys.Shift | Keys.A) }), d =>
 			{
-				foreach (var box in d.Controls.OfType<CheckBox>())
-					box.Checked = true;
+				d.Controls.OfType<CheckBox>().Single(b => b.Text == "Verbose database scripts").Checked = true;
 				d.DialogResult = DialogResult.OK;
 			});
 			Assert.IsType<AdvSettings>(adv);
 			Assert.True(Get<bool>("verboseDbScripts"));
+			Assert.True(Get<bool>("skipUpdateWriteAccess"));	// its box opens ticked, as the form starts
 
 			SelectApplication("Artisan Portal");
 			var versions = WithDialog(() => onKeyDown.Invoke(form, new object[] { new KeyEventArgs(Keys.Control | Keys.Shift | Keys.V) }), d =>
