@@ -7,6 +7,7 @@ using RALRITIA.Setup;
 using RALRITIA.Setup.Helpers;
 using RALRITIA.Setup.Installer.Web;
 using Xunit;
+using static Setup.Tests.FormReflection;
 
 namespace Setup.Tests
 {
@@ -49,14 +50,14 @@ namespace Setup.Tests
 			try
 			{
 				form.Show();
-				var tree = FormReflection.Field<TreeView>(form, "tvApplication");
+				var tree = Field<TreeView>(form, "tvApplication");
 				tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "Artisan Portal");
-				FormReflection.Field<Button>(form, "btnNext").PerformClick();
-				FormReflection.Field<CheckBox>(form, "cbxReadEULA").Checked = true;
-				FormReflection.Field<Button>(form, "btnNext").PerformClick();
-				FormReflection.Field<Button>(form, "btnRepair").PerformClick();
+				Field<Button>(form, "btnNext").PerformClick();
+				Field<CheckBox>(form, "cbxReadEULA").Checked = true;
+				Field<Button>(form, "btnNext").PerformClick();
+				Field<Button>(form, "btnRepair").PerformClick();
 				Application.DoEvents();
-				var list = FormReflection.Field<ListView>(form, "lvRepairInstances");
+				var list = Field<ListView>(form, "lvRepairInstances");
 				var row = list.Items.Cast<ListViewItem>().Single(i => i.Text == "Default Web Site/b");
 				var cell = row.SubItems[1].Bounds;
 				Assert.Equal("Change", row.SubItems[1].Text);
