@@ -40,14 +40,18 @@ namespace Setup.Tests
     /// </summary>
     internal static class TestRegistry
     {
-        /// <summary>Sets the value, or deletes it when <paramref name="value"/> is null</summary>
+        /// <summary>
+        /// Sets the value, or deletes it when <paramref name="value"/> is null, under the key spelled with and without
+        /// its trailing backslash: Mono caches a key's values per spelling, and Registry.GetValue opens it without
+        /// </summary>
         internal static void Put(string key, string name, object value)
         {
-            using (var k = Registry.LocalMachine.CreateSubKey(key))
-            {
-                if (value == null) k.DeleteValue(name, false);
-                else k.SetValue(name, value);
-            }
+            foreach (var spelling in new[] { key.TrimEnd('\\'), key.TrimEnd('\\') + @"\" })
+                using (var k = Registry.LocalMachine.CreateSubKey(spelling))
+                {
+                    if (value == null) k.DeleteValue(name, false);
+                    else k.SetValue(name, value);
+                }
         }
 
         /// <summary>Puts the value and adds to <paramref name="restore"/> what puts the old one back</summary>
