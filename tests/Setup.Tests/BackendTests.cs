@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
@@ -51,7 +50,7 @@ namespace Setup.Tests
 				string exe = Path.Combine(Stubs, "InstallerApi", "bin", "Debug", "net48", "InstallerApi.exe");
 				if (!File.Exists(exe))
 					Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(Stubs, "InstallerApi", "InstallerApi.csproj") + "\"") { UseShellExecute = false }).WaitForExit();
-				int port = FreePort();
+				int port = LocalBackEnd.FreePort();
 				bool mono = Type.GetType("Mono.Runtime") != null;
 				Data = data;
 				string args = port + " \"" + data + "\"";
@@ -97,15 +96,6 @@ namespace Setup.Tests
 			Directory.Delete(dir, true);
 		}
 
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		// Job 1: the groups and applications (what ApplicationGroups, SetAppInfo and the mode page ask); null with the back-end down, as for an update code.
 		[Fact]
 		public void ListsApplicationsFromTheBackEnd_AndNullWhenItIsDown()
@@ -125,7 +115,7 @@ namespace Setup.Tests
 			Assert.Equal(InstallPropertyType.String, manifest.Parts.Single(p => p.HasDb).Properties[0].Type);
 			Assert.Equal(new[] { "Web", "Database" }, client.GetRemoveManifest(portal.ID).GetManifest(portal.LatestVersion.ID).Parts.Select(p => p.RegPath));
 
-			var down = new InstallerApiClient("http://127.0.0.1:" + FreePort());
+			var down = new InstallerApiClient("http://127.0.0.1:" + LocalBackEnd.FreePort());
 			Assert.Null(down.GetApplications());
 			Assert.Null(down.GetInternalApplications());
 			Assert.Null(down.GetBetaVersion("BETA2026"));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.AccessControl;
 using System.Text;
@@ -79,7 +80,7 @@ namespace Setup.Tests
         internal static HttpListener Start(Func<string, string> answer, out string url)
         {
             var listener = new HttpListener();
-            url = string.Format("http://127.0.0.1:{0}", new Random().Next(20000, 40000));
+            url = string.Format("http://127.0.0.1:{0}", FreePort());
             listener.Prefixes.Add(url + "/");
             listener.Start();
             new Thread(() =>
@@ -97,6 +98,15 @@ namespace Setup.Tests
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
             return listener;
+        }
+
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }
