@@ -29,7 +29,7 @@ namespace Rentara.Domain
             get
             { 
                 string separator = "?";
-                string url = Url;
+                string url = FileName ?? "";
                 if( url.IndexOf('?') > 0 ) separator = "&";
                 return FileName + separator + "pageId=" + PageId.ToString() + "&versionId=" + VersionId.ToString();
             }  

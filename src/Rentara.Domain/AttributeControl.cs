@@ -68,7 +68,7 @@ namespace Rentara.Domain
 						}
 						catch
 						{
-							propInfo.SetValue(m_control, Value, null);
+							propInfo.SetValue(m_control, value, null);
 							m_control.DataBind();
 						}
 					}

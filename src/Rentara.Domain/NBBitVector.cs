@@ -267,7 +267,7 @@ namespace Rentara.Domain
 
 			List<vectortype> remains = this.vectors.Count > values.vectors.Count ? this.vectors : values.vectors;
 			for (int i = x; i < remains.Count; i++) 
-				vector.vectors.Add(remains[i]);
+				vector.vectors.Add((remains == this.vectors ? values.enableAll : this.enableAll) ? vectortype.MaxValue : remains[i]);	// the shorter one enables all beyond its words
 
 			return vector;
 		}
@@ -454,6 +454,8 @@ namespace Rentara.Domain
 						this[reader.ReadElementContentAsInt()] = true;
 					}
 				}
+				else if (this.enableAll)
+					vectors[0] = vectortype.MaxValue;	// all bits were enabled, so none was written
 
 				reader.Read();
 			}

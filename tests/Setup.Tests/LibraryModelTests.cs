@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using Rentara.Domain;
 using Xunit;
@@ -36,6 +37,7 @@ namespace Setup.Tests
 			Assert.Equal(new[] { 1, 70 }, new NBBitVector().LoadFromBase64String(a.GetBase64String()).GetIntArray());
 
 			var all = new NBBitVector(true);
+			Assert.True(all.Union(Bits(70))[65]);	// beyond the shorter enable-all vector's words
 			all[3] = false;
 			Assert.Equal(new[] { 5, 70 }, all.Intersection(Bits(3, 5, 70)).GetIntArray());
 
@@ -49,6 +51,9 @@ namespace Setup.Tests
 			xs.Serialize(sw, a);
 			Assert.Contains("<Int32>70</Int32>", sw.ToString());
 			Assert.Equal(new[] { 1, 70 }, ((NBBitVector)xs.Deserialize(new StringReader(sw.ToString()))).GetIntArray());
+			sw = new StringWriter();
+			xs.Serialize(sw, new NBBitVector(true));	// all enabled: no Int32 elements are written
+			Assert.True(((NBBitVector)xs.Deserialize(new StringReader(sw.ToString())))[5]);
 		}
 
 		[Fact]
@@ -133,6 +138,10 @@ namespace Setup.Tests
 			user.Roles.Add(new NBRole(3, "Read", ""));
 			user.UserGroups.Add(admins);
 			user.Attributes.Add(new NBAttribute(1, AttributeType.USER, "Phone", "", 1) { Value = "123" });
+			var choices = new[] { "Red", "Blue" };
+			var control = new AttributeControl { Control = new DropDownList(), ValueProperty = "DataSource" };
+			control.Value = choices;	// no conversion to the property's type: the value is set as it is
+			Assert.Same(choices, ((DropDownList)control.Control).DataSource);
 			Assert.True(user.IsInRole("Manage") && user.IsInRole(3) && user.IsInGroup("Admins") && !user.IsInRole("Write"));
 			user.SetAttribute("phone", "456");
 			Assert.Equal("456", user.GetAttribute("Phone"));
@@ -160,6 +169,11 @@ namespace Setup.Tests
 			Assert.Equal(new[] { "Staff", "Guests" }, groups.Root.Children.Select(g => g.Name));
 			Assert.Equal("All/Staff/Admins", groups.Root.Children.GetGroup(2).DisplayName2);
 			Assert.Equal(4, groups.Root.GetAllGroups().Count);
+			groups.MoveUserGroup(2, 3);
+			groups.MoveUserGroup(2, 99);	// no such destination: stays
+			Assert.Equal("All/Guests/Admins", groups.GetUserGroup(2).DisplayName2);
+			Assert.Empty(groups.GetUserGroup(1).Children);
+			groups.Root.Move(1);	// the top group has nothing beside it
 
 			var provider = new XmlSiteMapProvider();
 			var nodes = new NBSiteMapNodeList();
@@ -169,6 +183,7 @@ namespace Setup.Tests
 			Assert.Equal(10, nodes.RootNode.PageId);
 			Assert.Equal(new[] { 11, 13 }, nodes.RootNode.ChildNodes.Cast<NBSiteMapNode>().Select(n => n.PageId));
 			Assert.Equal(12, ((NBSiteMapNode)nodes.RootNode.ChildNodes[0].ChildNodes[0]).PageId);
+			Assert.Equal("page.aspx?lang=en&pageId=10&versionId=0", new NBSiteMapNode(provider, "10") { FileName = "page.aspx?lang=en" }.UrlWithInfo);
 		}
 
 		public class Row { public int Id { get; set; } public byte[] Data { get; set; } public string Name; }

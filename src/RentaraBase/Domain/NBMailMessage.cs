@@ -111,8 +111,9 @@ namespace Rentara.Domain
 
         public static void SendMessage(string toAddress, string fromAddress, string subject, string body, string smtpServer)
         {
-            SmtpClient c = new SmtpClient(smtpServer);
-            c.Send(new MailMessage(fromAddress,toAddress,subject,body));
+            using (SmtpClient c = new SmtpClient(smtpServer))
+            using (MailMessage m = new MailMessage(fromAddress,toAddress,subject,body))
+                c.Send(m);
         }
 
         public int SendMessages()

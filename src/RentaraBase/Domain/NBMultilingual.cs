@@ -107,10 +107,7 @@ namespace Rentara.Domain
                 bool matched = false;
                 if (language == null) language = "";
                 language = language.Trim().ToLower();
-                if (m_textCache.ContainsKey(language))
-                {
-                    m_textCache.Remove(language);
-                }
+                m_textCache.Clear();   // other languages may have fallen back to this text
 
                 foreach (NBMultilingualText mlText in this.Localization)
                 {
@@ -139,6 +136,7 @@ namespace Rentara.Domain
             set
             {
                 m_localization = value;
+                m_textCache.Clear();
             }
         }
 

@@ -35,13 +35,15 @@ namespace Rentara.Domain
         public void SaveToFile(string filename)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
-            XmlTextWriter writer = new XmlTextWriter(filename, Encoding.UTF8);
-            writer.Formatting = Formatting.Indented;
-            var emptyNamepsaces = new XmlSerializerNamespaces();
-            emptyNamepsaces.Add("", "");
-            serializer.Serialize(writer, this, emptyNamepsaces);
-            writer.Flush();
-            writer.Close();
+            using (XmlTextWriter writer = new XmlTextWriter(filename, Encoding.UTF8))
+            {
+                writer.Formatting = Formatting.Indented;
+                var emptyNamepsaces = new XmlSerializerNamespaces();
+                emptyNamepsaces.Add("", "");
+                serializer.Serialize(writer, this, emptyNamepsaces);
+                writer.Flush();
+                writer.Close();
+            }
         }
     }
 }

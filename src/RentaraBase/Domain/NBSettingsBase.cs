@@ -71,7 +71,7 @@ namespace Rentara.Domain
             {
                 if (xmlBuilder.Length > 0)
                 {
-                    return "<ul>" + errorBuilder.ToString() + "</ul><p>Verify the following entries:</p><pre><span style=\"color:Blue;\">&lt;</span><span style=\"color:#A31515;\">Settings</span><span style=\"color:Blue;\">&gt;</span>\r\n  ...\r\n" + xmlBuilder.ToString() + "  ...\r\n<span style=\"color:Blue;\">&lt;/</span><span style=\"color:#A31515;\">Settings</span><span style=\"color:Blue;\">&gt;</span><pre>";
+                    return "<ul>" + errorBuilder.ToString() + "</ul><p>Verify the following entries:</p><pre><span style=\"color:Blue;\">&lt;</span><span style=\"color:#A31515;\">Settings</span><span style=\"color:Blue;\">&gt;</span>\r\n  ...\r\n" + xmlBuilder.ToString() + "  ...\r\n<span style=\"color:Blue;\">&lt;/</span><span style=\"color:#A31515;\">Settings</span><span style=\"color:Blue;\">&gt;</span></pre>";
                 }
                 else
                     return "<ul>" + errorBuilder.ToString() + "</ul>";
@@ -105,11 +105,18 @@ namespace Rentara.Domain
             if (authList == null)
                 return false;
 
+            // The running account and its groups
+            WindowsIdentity identity = WindowsIdentity.GetCurrent();
+
             // Check all AuthorizationRules for accessRule 
             foreach (FileSystemAccessRule accessRule in authList)
             {
                 // Check only AuthorizationRules that grant or deny write rights
                 if ((FileSystemRights.Write & accessRule.FileSystemRights) != FileSystemRights.Write)
+                    continue;
+
+                // Check only AuthorizationRules of the running account
+                if (!accessRule.IdentityReference.Equals(identity.User) && !identity.Groups.Contains(accessRule.IdentityReference))
                     continue;
 
                 // Handle rights

@@ -325,7 +325,7 @@ namespace Rentara.Domain
 		/// <param name="steps">Number of steps to move.</param>
 		public void Move(int steps)
 		{
-			if (steps == 0)
+			if (steps == 0 || Parent == null)
 				return;
 
 			NBUserGroupList list = Parent.Children;
@@ -372,7 +372,7 @@ namespace Rentara.Domain
 		{
 			get
 			{
-				return DisplayName1;
+				return DisplayName2;
 			}
 		}
 

@@ -131,11 +131,15 @@ namespace Rentara.Domain
         public void MoveUserGroup(int id, int DestinationId)
         {
             NBUserGroup ug = this.GetUserGroup(id);
-            while (!ug.HasChildren)
+            NBUserGroup destination = this.GetUserGroup(DestinationId);
+            if (ug == null || destination == null)
             {
-                this.Remove(ug);
-                ug = ug.Parent;
+                return;
             }
+
+            ug.Parent = destination;
+            ug.ParentId = destination.Id;
+            this.BuildTree();
         }
 
         #endregion
