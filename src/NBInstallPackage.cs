@@ -122,7 +122,7 @@ namespace RALRITIA.Common.Domain
 				foreach (Match match in matches)
 				{
 					if (int.TryParse(match.Groups[1].Value, out int index))
-						result = result.Replace(match.Value, this.GetPropertyValue(index).ToString());
+						result = result.Replace(match.Value, this.GetPropertyValue(index)?.ToString() ?? match.Value);
 				}
 			}
 			catch
@@ -206,7 +206,7 @@ namespace RALRITIA.Common.Domain
 
 		private string EncryptData(string data)
 		{
-			var encryptionMode = (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Artisan\\Installer", "EncryptionMode", "L") as string).ToUpper();
+			var encryptionMode = ((Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Artisan\\Installer", "EncryptionMode", "L") as string) ?? "L").ToUpper();
 			string thumbprint = "";
 
 			if (encryptionMode == "C")

@@ -95,6 +95,7 @@ namespace RALRITIA.InstallerApi
 					DownloadProgress?.Invoke(total, written, total > 0 ? written * 100.0 / total : null);
 				}
 			}
+			File.Delete(targetZipFile);
 			File.Move(partFile, targetZipFile);
 		}
 

@@ -73,6 +73,9 @@ namespace RALRITIA.Common.Domain.IIS
 
 		public IISApplicationPool CreatePool(string name, bool force32Bit, string runtimeVersion)
 		{
+			var existing = GetApplicationPools().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+			if (existing != null)
+				return existing;	// IIS takes a pool name once
 			var doc = Load();
 			var pool = doc.CreateElement("add");
 			pool.SetAttribute("name", name);
@@ -242,7 +245,10 @@ namespace RALRITIA.Common.Domain.IIS
 			switch (identity)
 			{
 				case "SpecificUser":
-					return model.GetAttribute("userName");
+					var user = model?.GetAttribute("userName");
+					return string.IsNullOrEmpty(user)
+						? (doc.SelectSingleNode("/configuration/system.applicationHost/applicationPools/applicationPoolDefaults/processModel/@userName") as XmlAttribute)?.Value
+						: user;
 				case "LocalSystem":
 					return @"NT AUTHORITY\SYSTEM";
 				case "LocalService":

@@ -130,6 +130,7 @@ namespace Setup.Tests
 			client.DownloadProgress += (total, done, percentage) => progress.Add(Tuple.Create(total, done, percentage));
 			string zipFile = Path.Combine(dir, "Install1.1.1.0.0.zip");
 			client.DownloadInstallPackage(zipFile, 1, 2, -1);
+			client.DownloadInstallPackage(zipFile, 1, 2, -1);	// a retry, over the earlier download
 
 			Assert.NotEmpty(progress);
 			Assert.Equal(new FileInfo(zipFile).Length, progress.Last().Item1);

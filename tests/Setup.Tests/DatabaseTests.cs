@@ -80,7 +80,12 @@ namespace Setup.Tests
 
                 Assert.DoesNotContain("Shop", partRegistry.ConnectionString);
                 Assert.Equal(cs, NBConnectionStringHelper.Decrypt(partRegistry.ConnectionString, "inst1"));
+                Assert.NotEqual(partRegistry.ConnectionString, NBConnectionStringHelper.Encrypt(cs, "inst1"));	// a salt and IV of its own each time
             }
+            // as an earlier version stored it, with the zero salt
+            Assert.Equal("Provider=MSOLEDBSQL;Data Source=db1;Initial Catalog=Shop;User ID=shop;Password=s3cret", NBConnectionStringHelper.Decrypt(
+                "RmFIkQYGFhTutmi3jXHX5Dxt+C/i4Fg8eJgyE68pRvmEIajP2zXUkp6Al1rJVFUk7i6n4+Vj6yN/CI9oi/2GDNU0g8bbe9QLJ04QWqgVI/OFrQuQbA1NLgimswXKTxSzpCTuISvttqB2AxnlYlMAet6nMWTn8eug9DLmhgOhGYouetBw8Nt3hoTh+hxFDPYp7NVEava1o4QxX4QqcKqp7iNRa93Zd1bU5AOQA9vfbr4=",
+                "3f2504e0-4f89-11d3-9a0c-0305e82c3301"));
             var sql = Log();
             AssertInOrder(sql, "INFORMATION_SCHEMA.COLUMNS",
                 "CREATE TABLE [dbo].[Customers] (\n [ID] [int] IDENTITY(1,1) NOT NULL,",

@@ -110,6 +110,13 @@ namespace Setup.Tests
             Assert.Null(((IISApplicationPool)Field<ComboBox>(form, "ddlAppPools").SelectedItem).Username);
             Assert.Equal("ShopPool", ((IISApplicationPool)Field<ComboBox>(form, "ddlAppPools").SelectedItem).Name);
 
+            // a pool without a process model of its own takes the defaults' account; a pool name is taken once
+            File.WriteAllText(config, File.ReadAllText(config).Replace("identityType=\"ApplicationPoolIdentity\"", "identityType=\"SpecificUser\" userName=\"svc-shop\""));
+            Assert.Equal("svc-shop", iis.GetApplicationPools().Single(p => p.Name == "DefaultAppPool").Username);
+            Assert.Equal("svc-shop", iis.CreatePool("ShopPool", false, "v4.0").Username);
+            iis.CreatePool("shoppool", true, "v4.0");
+            Assert.Single(ReadConfig().SelectNodes("//applicationPools/add[@name='ShopPool' or @name='shoppool']").Cast<XmlNode>());
+
             File.Delete(config);
             Call(form, "PopulateInstallTarget");
             Assert.Equal("Could not connect with the IIS server.", Field<Label>(form, "lblTargetError").Text);

@@ -191,7 +191,11 @@ namespace Setup.Tests
             Call("BindManifset");
             Field<ListView>("lbxUSites").Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == b).Checked = false;
             Field<ComboBox>("ddlInstallPath").Text = newRoot; // what UpgradeSettings.Flush does with the chosen path
+            var holder = new InstanceRegistry(OldKey + a);   // another registry object open on the instance while it is renamed
             RunWorker("upgradeWorker", "DoUpdate");
+            using (var renamed = new InstanceRegistry(OldKey + a))
+                Assert.False(renamed.Exists);
+            holder.Dispose();
 
             Assert.Equal(new object[] { newRoot, "2.0.0.0", "Old title" }, new[] { Read(AppKey + a, "InstallPath"),
                 Read(AppKey + a, "Version"), Read(AppKey + a + @"\Core", "Title") });

@@ -49,7 +49,14 @@ namespace RALRITIA.Setup.Installer
                 Copy(Key, target);
             }
 
-            Release();
+            // the key goes: no registry object may get its handle any more
+            lock (sharedKeys)
+            {
+                sharedKeys.Remove(KeyName(Path));
+                sharedKeyUsers.Remove(KeyName(Path));
+            }
+            Key.Close();
+            Key = null;
             Registry.LocalMachine.DeleteSubKeyTree(KeyName(Path));
 
             Path = newPath;
@@ -91,7 +98,7 @@ namespace RALRITIA.Setup.Installer
 
             lock (sharedKeys)
             {
-                if (--sharedKeyUsers[name] == 0)
+                if (sharedKeys.TryGetValue(name, out RegistryKey shared) && shared == Key && --sharedKeyUsers[name] == 0)
                 {
                     sharedKeys.Remove(name);
                     sharedKeyUsers.Remove(name);

@@ -142,10 +142,10 @@ namespace RALRITIA.Setup.Installer.Db
                         odbc.Driver = DbHelper.BestOdbcDriver;
                 }
 
-                string driverPath = Registry.GetValue(string.Format(@"{0}ODBCINST.INI\{1}", reg, odbc.Driver), "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string;
+                string driverPath = Registry.GetValue(string.Format(@"{0}ODBCINST.INI\{1}", reg, odbc.Driver), "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string ?? @"C:\Windows\system32\sqlsrv32.dll";
                 string name = form.ProcessValue(odbc.Name, installation, part.DataPaths);
 
-                Registry.SetValue(string.Format(@"{0}ODBC.INI\ODBC Data Sources", reg), name, "SQL Server");
+                Registry.SetValue(string.Format(@"{0}ODBC.INI\ODBC Data Sources", reg), name, odbc.Driver);
 
                 reg = string.Format(@"{0}ODBC.INI\{1}", reg, name);
                 Registry.SetValue(reg, "Database", form.ProcessValue(odbc.Database, installation, part.DataPaths));

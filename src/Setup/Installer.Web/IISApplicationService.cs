@@ -88,9 +88,9 @@ namespace RALRITIA.Setup.Installer.Web
                     string value = form.ProcessValue(change.Value, installation, part.DataPaths);
                     if (!string.IsNullOrEmpty(change.Attribute))
                     {
-                        if (node.Attributes[change.Attribute].Value != value)
+                        if (node.Attributes[change.Attribute]?.Value != value)
                         {
-                            node.Attributes[change.Attribute].Value = value;
+                            ((XmlElement)node).SetAttribute(change.Attribute, value);   // added when the node has none yet
                             changes = true;
                         }
                     }

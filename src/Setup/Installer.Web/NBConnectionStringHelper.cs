@@ -74,36 +74,48 @@ namespace RALRITIA.Setup.Installer.Web
             connections.SaveToFile(filename);
         }
 
+        // Values written with a random salt and IV start with this; the others were written with the zero salt and an IV derived with the key
+        private const string SaltedPrefix = "2!";
+
         public static string Encrypt(string clearText, string Password)
         {
             var clearBytes = Encoding.Unicode.GetBytes(clearText);
-            var pdb = new PasswordDeriveBytes(Password, new[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 });
+            var salt = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+                rng.GetBytes(salt);
+            var pdb = new Rfc2898DeriveBytes(Password, salt, 10000);
             var ms = new MemoryStream();
             var alg = new AesCryptoServiceProvider
             {
-                Key = pdb.GetBytes(32),
-                IV = pdb.GetBytes(16)
+                Key = pdb.GetBytes(32)
             };
+            alg.GenerateIV();
+            ms.Write(salt, 0, salt.Length);
+            ms.Write(alg.IV, 0, alg.IV.Length);
             var cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
 
             cs.Write(clearBytes, 0, clearBytes.Length);
             cs.Close();
-            return Convert.ToBase64String(ms.ToArray());
+            return SaltedPrefix + Convert.ToBase64String(ms.ToArray());
         }
 
         public static string Decrypt(string cipherText, string Password)
         {
-            var cipherBytes = Convert.FromBase64String(cipherText);
-            var pdb = new PasswordDeriveBytes(Password, new[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 });
+            var salted = cipherText?.StartsWith(SaltedPrefix) == true;
+            var cipherBytes = Convert.FromBase64String(salted ? cipherText.Substring(SaltedPrefix.Length) : cipherText);
+            var offset = salted ? 32 : 0;   // salt and IV
+            var pdb = salted
+                ? new Rfc2898DeriveBytes(Password, cipherBytes.Take(16).ToArray(), 10000)
+                : (DeriveBytes)new PasswordDeriveBytes(Password, new[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 });
             var ms = new MemoryStream();
             var alg = new AesCryptoServiceProvider
             {
                 Key = pdb.GetBytes(32),
-                IV = pdb.GetBytes(16)
+                IV = salted ? cipherBytes.Skip(16).Take(16).ToArray() : pdb.GetBytes(16)
             };
             var cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
 
-            cs.Write(cipherBytes, 0, cipherBytes.Length);
+            cs.Write(cipherBytes, offset, cipherBytes.Length - offset);
             cs.Close();
             return Encoding.Unicode.GetString(ms.ToArray());
         }

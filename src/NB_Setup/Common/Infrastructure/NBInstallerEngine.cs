@@ -133,7 +133,10 @@ namespace RALRITIA.Common.Infrastructure
                     OnUpdate?.Invoke(this, Status);
 
                     if (service.Status == ServiceControllerStatus.Running)
+                    {
                         service.Stop();
+                        service.WaitForStatus(ServiceControllerStatus.Stopped);
+                    }
                 }
             }
 
@@ -226,7 +229,7 @@ namespace RALRITIA.Common.Infrastructure
                                     File.Copy(file, fn);
                                     break;
                                 case InstallCopyOverwrite.OnlyIfNewer:
-                                    File.Copy(file, fn, (File.Exists(fn) && File.GetCreationTime(file) > File.GetCreationTime(fn)));
+                                    File.Copy(file, fn, (File.Exists(fn) && File.GetLastWriteTime(file) > File.GetLastWriteTime(fn)));
                                     break;
                             }
                         }
@@ -273,7 +276,7 @@ namespace RALRITIA.Common.Infrastructure
                     else
                         regroot = @"HKEY_LOCAL_MACHINE\SOFTWARE\ODBC\";
 
-                    var driver = Registry.GetValue($@"{regroot}ODBCINST.INI\{odbc.Driver}", "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string;
+                    var driver = Registry.GetValue($@"{regroot}ODBCINST.INI\{odbc.Driver}", "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string ?? @"C:\Windows\system32\sqlsrv32.dll";
 
                     Registry.SetValue($@"{regroot}\ODBC.INI\ODBC Data Sources", package.ProcessValue(odbc.Name), "SQL Server");
 
@@ -379,7 +382,7 @@ namespace RALRITIA.Common.Infrastructure
                                     File.Copy(file, fn);
                                     break;
                                 case InstallCopyOverwrite.OnlyIfNewer:
-                                    File.Copy(file, fn, (File.Exists(fn) && File.GetCreationTime(file) > File.GetCreationTime(fn)));
+                                    File.Copy(file, fn, (File.Exists(fn) && File.GetLastWriteTime(file) > File.GetLastWriteTime(fn)));
                                     break;
                             }
                         }
@@ -456,7 +459,10 @@ namespace RALRITIA.Common.Infrastructure
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            Status.ErrorLog.AppendLine(ex.Message);
+                        }
                     }
                 }
             }
@@ -477,7 +483,7 @@ namespace RALRITIA.Common.Infrastructure
                     // if the service is of a type that has to be installed install it
                     if (File.Exists(serviceExe))
                     {
-                        Process.Start(serviceExe, "/install");
+                        Process.Start(serviceExe, "/install").WaitForExit();
                         service = GetServiceByName(package.Part.ServiceName);
                     }
                 }
@@ -494,6 +500,9 @@ namespace RALRITIA.Common.Infrastructure
             }
 
             #endregion
+
+            rootgroup.Close();
+            group.Close();
 
             Status.Progress = 100;
             Status.Status = "Done.";
@@ -525,14 +534,17 @@ namespace RALRITIA.Common.Infrastructure
                     var result2 = package.DbManager.RunSQLScriptScalar(package.ConnectionString, package.Part.DbCheckNotEmptyScript, Status.ErrorLog);
                     try
                     {
-                        if (result2 != null && (int) result2 == 1)
+                        if (result2 != null && Convert.ToInt32(result2) == 1)
                         {
                             wasNotEmpty = true;
                             if (!string.IsNullOrEmpty(package.Part.DbNotEmptyPreInstallScript))
                                 package.DbManager.RunSQLScript(package.ConnectionString, package.Part.DbNotEmptyPreInstallScript, Status.ErrorLog);
                         }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        Status.ErrorLog.AppendLine(ex.Message);
+                    }
                 }
 
                 var result = package.DbManager.CompareTables(compare, package.DbManager.GetTables(package.ConnectionString, ""));
@@ -824,7 +836,7 @@ namespace RALRITIA.Common.Infrastructure
                         }
                         catch (Exception ex)
                         {
-                            sbError.AppendLine(ex.Message);
+                            Status.ErrorLog.AppendLine(ex.Message);
                         }
 
                         try
@@ -888,9 +900,9 @@ namespace RALRITIA.Common.Infrastructure
 
                             if (!string.IsNullOrEmpty(change.Attribute))
                             {
-                                if (node.Attributes[change.Attribute].Value != value)
+                                if (node.Attributes[change.Attribute]?.Value != value)
                                 {
-                                    node.Attributes[change.Attribute].Value = value;
+                                    ((XmlElement)node).SetAttribute(change.Attribute, value);   // added when the node has none yet
                                     changed = true;
                                 }
                             }
@@ -968,7 +980,10 @@ namespace RALRITIA.Common.Infrastructure
                     OnUpdate?.Invoke(this, Status);
 
                     if (service.Status == ServiceControllerStatus.Running)
+                    {
                         service.Stop();
+                        service.WaitForStatus(ServiceControllerStatus.Stopped);
+                    }
                 }
             }
 
@@ -1061,7 +1076,7 @@ namespace RALRITIA.Common.Infrastructure
                                     File.Copy(file, fn);
                                     break;
                                 case InstallCopyOverwrite.OnlyIfNewer:
-                                    File.Copy(file, fn, (File.Exists(fn) && File.GetCreationTime(file) > File.GetCreationTime(fn)));
+                                    File.Copy(file, fn, (File.Exists(fn) && File.GetLastWriteTime(file) > File.GetLastWriteTime(fn)));
                                     break;
                             }
                         }
@@ -1108,7 +1123,7 @@ namespace RALRITIA.Common.Infrastructure
                     else
                         regroot = @"HKEY_LOCAL_MACHINE\SOFTWARE\ODBC\";
 
-                    var driver = Registry.GetValue($@"{regroot}ODBCINST.INI\{odbc.Driver}", "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string;
+                    var driver = Registry.GetValue($@"{regroot}ODBCINST.INI\{odbc.Driver}", "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string ?? @"C:\Windows\system32\sqlsrv32.dll";
 
                     Registry.SetValue($@"{regroot}\ODBC.INI\ODBC Data Sources", package.ProcessValue(odbc.Name), "SQL Server");
 
@@ -1214,7 +1229,7 @@ namespace RALRITIA.Common.Infrastructure
                                     File.Copy(file, fn);
                                     break;
                                 case InstallCopyOverwrite.OnlyIfNewer:
-                                    File.Copy(file, fn, (File.Exists(fn) && File.GetCreationTime(file) > File.GetCreationTime(fn)));
+                                    File.Copy(file, fn, (File.Exists(fn) && File.GetLastWriteTime(file) > File.GetLastWriteTime(fn)));
                                     break;
                             }
                         }
@@ -1291,7 +1306,10 @@ namespace RALRITIA.Common.Infrastructure
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            Status.ErrorLog.AppendLine(ex.Message);
+                        }
                     }
                 }
             }
@@ -1312,7 +1330,7 @@ namespace RALRITIA.Common.Infrastructure
                     // if the service is of a type that has to be installed install it
                     if (File.Exists(serviceExe))
                     {
-                        Process.Start(serviceExe, "/install");
+                        Process.Start(serviceExe, "/install").WaitForExit();
                         service = GetServiceByName(package.Part.ServiceName);
                     }
                 }
@@ -1336,6 +1354,8 @@ namespace RALRITIA.Common.Infrastructure
             rootgroup.SetValue("Version", package.Application.LatestVersion.Version);
             rootgroup.SetValue("VersionDate", package.Application.LatestVersion.Date);
             rootgroup.SetValue("UpdateDate", DateTime.Now);
+            rootgroup.Close();
+            group.Close();
 
             Status.Status = "Done.";
             Status.ShowProgress = false;
@@ -1463,11 +1483,13 @@ namespace RALRITIA.Common.Infrastructure
                     {
                         if((group.GetValue("Version", "") as string).EndsWith(".0"))
                         {
+                            group.Close();
                             continue;
                         }
 
                         if((group.GetValue("Version", "") as string).Contains("U"))
                         {
+                            group.Close();
                             continue;
                         }
 
@@ -1475,7 +1497,10 @@ namespace RALRITIA.Common.Infrastructure
                         mismatch = versionId != (int) group.GetValue("VersionID");
 
                         if (mismatch) // add the product registry location
+                        {
+                            group.Close();
                             break;
+                        }
                     }
 
                     group.Close();
@@ -1483,6 +1508,7 @@ namespace RALRITIA.Common.Infrastructure
                 catch { }
             }
 
+            RootKey.Close();
             return mismatch;
         }
 
