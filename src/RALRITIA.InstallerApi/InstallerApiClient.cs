@@ -20,6 +20,11 @@ namespace RALRITIA.InstallerApi
 		}
 
 		/// <summary>
+		/// Gets the api url the client calls
+		/// </summary>
+		public string ApiUrl => m_apiUrl;
+
+		/// <summary>
 		/// Raised while DownloadInstallPackage writes the package: total size (when known), bytes written, percentage
 		/// </summary>
 		public event Action<long?, long, double?> DownloadProgress;

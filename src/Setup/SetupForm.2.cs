@@ -170,12 +170,14 @@ namespace RALRITIA.Setup
                                 File.Copy(absoluteFilePath, destinationFile, false);
                                 break;
                             case InstallCopyOverwrite.OnlyIfNewer:
-                                File.Copy(absoluteFilePath, destinationFile, File.Exists(destinationFile) && File.GetCreationTime(absoluteFilePath) > File.GetCreationTime(destinationFile));
+                                File.Copy(absoluteFilePath, destinationFile, File.Exists(destinationFile) && File.GetLastWriteTime(absoluteFilePath) > File.GetLastWriteTime(destinationFile));
                                 break;
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        if (copy.Overwrite == InstallCopyOverwrite.All || !File.Exists(destinationFile))   // not a file kept as it was asked
+                            form.logger.Write(e.Message);
                     }
                     SetProgress(((++fileCounter) * 100) / fileCount);
                 }
@@ -202,6 +204,8 @@ namespace RALRITIA.Setup
         {
             this.Controls.Clear();
             properties.Clear();
+            groups.Clear();
+            groupControls.Clear();
         }
 
         public void Add(string label, string value, string groupName, InstallPropertyType type, string[] items)

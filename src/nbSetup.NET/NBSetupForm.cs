@@ -262,7 +262,7 @@ namespace RALRITIA.Setup {
                     if (int.TryParse(match.Groups[1].Value, out propIndex))
                         value = value.Replace(match.Value, propertyInformationCollection == null ? installProperties.GetValue(propIndex).ToString() : propertyInformationCollection.Get(propIndex).ToString());
                 }
-            } catch { }
+            } catch (Exception ex) { logger.Write("Could not resolve a property: " + ex.Message); }
 
             matches = Regex.Matches(value, "\\$reg\\[([^\\:]*)\\:([^\\]\\:]+)(\\:[^\\]]+)?\\]\\$", RegexOptions.IgnoreCase);
             if (matches != null) {
@@ -301,7 +301,7 @@ namespace RALRITIA.Setup {
                 string result = Regex.Replace(
                     match.Groups[1].Value ?? "",
                     match.Groups[2].Value ?? "",
-                    Regex.Escape(match.Groups[3].Value ?? ""),
+                    (match.Groups[3].Value ?? "").Replace("$", "$$"),
                     RegexOptions.IgnoreCase
                 );
 
@@ -337,7 +337,7 @@ namespace RALRITIA.Setup {
                     if(string.Compare(service.ServiceName, name, true) == 0) {
                         try {
                             scope?.Invoke(service);
-                        } catch { }
+                        } catch (Exception ex) { logger.Write(ex.Message); }
                     }
                 }
             }
@@ -400,6 +400,7 @@ namespace RALRITIA.Setup {
                             SetInstallStatus("Stopping service...");
                             if (service.Status == ServiceControllerStatus.Running) {
                                 service.Stop();
+                                service.WaitForStatus(ServiceControllerStatus.Stopped);
                             }
                         });
                     }
@@ -474,7 +475,7 @@ namespace RALRITIA.Setup {
                                             sw.Close();
                                         }
                                     }
-                                } catch { }
+                                } catch (Exception ex) { logger.Write(ex.Message); }
                             }
                         }
                     }

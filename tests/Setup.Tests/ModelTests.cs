@@ -91,7 +91,7 @@ namespace Setup.Tests
                 Properties =
                 {
                     new InstallProperty { Name = "Title", RegistryName = "Title", DefaultValue = "Shop $instance$", Type = InstallPropertyType.String },
-                    new InstallProperty { Name = "Color", RegistryName = @"Shared\Color", DefaultValue = "blue", Type = InstallPropertyType.String }
+                    new InstallProperty { Name = "Color", RegistryName = @"Shared\Color", DefaultValue = "blue", Type = InstallPropertyType.String, GroupName = "Look" }
                 },
                 CopyDirectories = new[]
                 {
@@ -102,7 +102,8 @@ namespace Setup.Tests
                 XmlDocuments = new[] { new InstallXml { Filename = @"$installpath$\Sites\$instance$\settings.xml",
                     Nodes = new[] { new InstallXmlNode { XPath = "/settings/instance", Value = "$instance$" } } } },
                 RegistryUpdates = new[] { new InstallRegistry { Key = Hklm + GroupKey + @"\Extra\$instance$",
-                    Values = new[] { new InstallRegistryValue { Name = "Path", Value = "$installpath$" } } } },
+                    Values = new[] { new InstallRegistryValue { Name = "Path", Value = "$installpath$" },
+                        new InstallRegistryValue { Name = "Host", Value = "$replace[shop.test|shop|my shop]$" } } } },
                 FileRegex = new[] { new InstallFileReplaceRegex { File = @"$installpath$\Sites\$instance$\index.html", Pattern = "TITLE", Replacement = "$property0$" } },
                 Exec = new[] { "$installpath$/mark.sh" }
             } } };
@@ -115,16 +116,19 @@ namespace Setup.Tests
             Call("AddPartPropertiesToPath", Field<InstallManifest>("manifest").Parts[0]);
             Call("PopulateInstallTarget");
             Show(9);
+            Show(9);    // back onto the page and on again: the grouped property is shown in its group once more
+            var renderer = Field<PropertyRenderer>("installProperties");
+            Assert.Same(renderer, FormReflection.Field<List<Control>>(renderer, "properties")[1].Parent.Parent.Parent);
             RunWorker("installWorker", "DoInstall");
 
             var dest = root + @"\Sites\" + instance + @"\";
             var key = AppKey + instance;
             Assert.Equal(new object[] { root, "2.0.0.0", 8, "<Default Web Site>/model" },
                 new[] { "InstallPath", "Version", "VersionID", "Site0" }.Select(n => Read(key, n)));
-            Assert.Equal(new object[] { dest, "Shop " + instance, "1", "model", "blue", root },
+            Assert.Equal(new object[] { dest, "Shop " + instance, "1", "model", "blue", root, "my shop.test" },
                 new[] { Read(key + @"\Web", "InstallPath"), Read(key + @"\Web", "Title"), Read(key + @"\Web", "SiteID"),
                     Read(key + @"\Web", "IISApplication"), Read(AppKey + "Shared", "Color"),
-                    Read(GroupKey + @"\Extra\" + instance, "Path") });
+                    Read(GroupKey + @"\Extra\" + instance, "Path"), Read(GroupKey + @"\Extra\" + instance, "Host") });
             Assert.Equal("<h1>Shop " + instance + "</h1>", File.ReadAllText(dest + "index.html"));
             Assert.True(Directory.Exists(dest + "Logs") && File.Exists(dest + @"After\seed.txt"));
             var xml = new XmlDocument();

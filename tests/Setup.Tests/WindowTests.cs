@@ -147,6 +147,19 @@ namespace Setup.Tests
 			Assert.StartsWith("Artisan 4.0: the successor of Artisan Portal", info);
 			Assert.Contains("System Requirements", info);
 			Assert.True(Get<Button>("btnNext").Enabled);
+
+			// no api url set: the default back-end, out of reach here, is named in the message
+			var restore = new List<Action>();
+			TestRegistry.SetRegistry(restore, @"Software\Artisan\Installer\", "ApiUrl", "");
+			try
+			{
+				var box = WithDialog(() => new SetupForm().Dispose(), d => d.DialogResult = DialogResult.OK);
+				Assert.Equal("Error connecting to back-end", box.Text);
+			}
+			finally
+			{
+				restore.ForEach(r => r());
+			}
 		}
 
 		[Fact]

@@ -69,10 +69,11 @@ h1 { font-size: 16px; }
       var instanceCount = 1;
       var currentSiteName = "Unknown";
       foreach (var instance in updateInfo.Instances) {
+        RegistryKey instanceKey = null;
         try {
           var regKey = string.Format(@"Software\{0}\{1}\{2}\", selectedGroup.Name, selectedApplication.Name, instance);
           var regKeyParent = string.Format(@"Software\{0}\{1}\", selectedGroup.Name, selectedApplication.Name);
-          var instanceKey = Registry.LocalMachine.OpenSubKey(regKey, true);
+          instanceKey = Registry.LocalMachine.OpenSubKey(regKey, true);
           if (instanceKey == null) {
             continue;
           }
@@ -123,8 +124,10 @@ h1 { font-size: 16px; }
                 continue;
               }
               if (Setup.Installer.Web.NBConnectionStringHelper.Split(Installer.Web.NBConnectionStringHelper.Decrypt(regPart.GetValue("ConnectionString") as string, instance), out dbHost, out dbCatalog, out dbUser, out dbPassword, out integratedAuth)) {
+                regPart.Close();
                 break;
               }
+              regPart.Close();
             }
           foreach (var part in manifest.Parts) {
             var installFilesPath = string.Format(@"{0}\Install{1}.{2}\Files\{3}\", installCache, selectedApplication.ID, selectedApplication.LatestVersion.Version, part.InstallFiles).Replace("\\\\", "\\");
@@ -157,7 +160,8 @@ h1 { font-size: 16px; }
                       service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
                       System.Threading.Thread.Sleep(10000);
                     }
-                    catch {
+                    catch (Exception ex) {
+                      errorLog.AppendLine(ex.Message);
                     }
                   }
                 });
@@ -243,12 +247,12 @@ h1 { font-size: 16px; }
                       case RALRITIA.InstallerApi.Domain.InstallCopyOverwrite.OnlyIfNewer:
                         ClearReadOnlyFlag(copyTo);
                         if (verboseFileCopy && System.IO.File.Exists(copyTo)) {
-                          if (System.IO.File.GetCreationTime(srcFile) > System.IO.File.GetCreationTime(copyTo))
+                          if (System.IO.File.GetLastWriteTime(srcFile) > System.IO.File.GetLastWriteTime(copyTo))
                             errorLog.Append("Replaced ");
                           else
-                            errorLog.AppendFormat("Skipped {0} > {1}", System.IO.File.GetCreationTime(srcFile), System.IO.File.GetCreationTime(copyTo));
+                            errorLog.AppendFormat("Skipped {0} > {1}", System.IO.File.GetLastWriteTime(srcFile), System.IO.File.GetLastWriteTime(copyTo));
                         }
-                        System.IO.File.Copy(srcFile, copyTo, System.IO.File.Exists(copyTo) && System.IO.File.GetCreationTime(srcFile) > System.IO.File.GetCreationTime(copyTo));
+                        System.IO.File.Copy(srcFile, copyTo, System.IO.File.Exists(copyTo) && System.IO.File.GetLastWriteTime(srcFile) > System.IO.File.GetLastWriteTime(copyTo));
                         break;
                       }
                       if (verboseFileCopy)
@@ -286,9 +290,9 @@ h1 { font-size: 16px; }
                   if (Helpers.DbHelper.HasOdbcTLS12Support)
                     odbc.Driver = Helpers.DbHelper.BestOdbcDriver;
                 }
-                var driverPath = Microsoft.Win32.Registry.GetValue(string.Format(@"{0}ODBCINST.INI\{1}", reg, odbc.Driver), "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string;
+                var driverPath = Microsoft.Win32.Registry.GetValue(string.Format(@"{0}ODBCINST.INI\{1}", reg, odbc.Driver), "Driver", @"C:\Windows\system32\sqlsrv32.dll") as string ?? @"C:\Windows\system32\sqlsrv32.dll";
                 // configure odbc settings
-                Microsoft.Win32.Registry.SetValue(string.Format(@"{0}\ODBC.INI\ODBC Data Sources", reg), ProcessValue(odbc.Name, instance, updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths), "SQL Server");
+                Microsoft.Win32.Registry.SetValue(string.Format(@"{0}\ODBC.INI\ODBC Data Sources", reg), ProcessValue(odbc.Name, instance, updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths), odbc.Driver);
                 reg = string.Format(@"{0}\ODBC.INI\{1}", reg, ProcessValue(odbc.Name, instance, updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths));
                 Microsoft.Win32.Registry.SetValue(reg, "Database", ProcessValue(odbc.Database, instance, updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths));
                 Microsoft.Win32.Registry.SetValue(reg, "Description", ProcessValue(odbc.Description, instance, updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths));
@@ -355,12 +359,12 @@ h1 { font-size: 16px; }
                       case RALRITIA.InstallerApi.Domain.InstallCopyOverwrite.OnlyIfNewer:
                         ClearReadOnlyFlag(copyTo);
                         if (verboseFileCopy && System.IO.File.Exists(copyTo)) {
-                          if (System.IO.File.GetCreationTime(srcFile) > System.IO.File.GetCreationTime(copyTo))
+                          if (System.IO.File.GetLastWriteTime(srcFile) > System.IO.File.GetLastWriteTime(copyTo))
                             errorLog.Append("Replaced ");
                           else
-                            errorLog.AppendFormat("Skipped {0} > {1} ", System.IO.File.GetCreationTime(srcFile), System.IO.File.GetCreationTime(copyTo));
+                            errorLog.AppendFormat("Skipped {0} > {1} ", System.IO.File.GetLastWriteTime(srcFile), System.IO.File.GetLastWriteTime(copyTo));
                         }
-                        System.IO.File.Copy(srcFile, copyTo, System.IO.File.Exists(copyTo) && System.IO.File.GetCreationTime(srcFile) > System.IO.File.GetCreationTime(copyTo));
+                        System.IO.File.Copy(srcFile, copyTo, System.IO.File.Exists(copyTo) && System.IO.File.GetLastWriteTime(srcFile) > System.IO.File.GetLastWriteTime(copyTo));
                         break;
                       }
                       if (verboseFileCopy)
@@ -407,7 +411,8 @@ h1 { font-size: 16px; }
                       }
                     }
                   }
-                  catch {
+                  catch (Exception ex) {
+                    errorLog.AppendLine(ex.Message);
                   }
                 }
               }
@@ -458,6 +463,7 @@ h1 { font-size: 16px; }
               }
             }
             serviceStopList.Add(wwwPath);
+            regPart.Close();
           }
           if (!inChangeDbMode && System.IO.Directory.Exists(backupLocation)) {
             try {
@@ -504,6 +510,9 @@ h1 { font-size: 16px; }
             tbxUpdateError.Text = errorLog.ToString();
             return 0;
           });
+        }
+        finally {
+          instanceKey?.Close();
         }
       }
       // remove app offline files

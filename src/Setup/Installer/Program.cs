@@ -68,19 +68,32 @@ namespace RALRITIA.Setup
                     if (File.Exists(assemblyBackupPath))
                         File.Delete(assemblyBackupPath);
                     File.Move(assemblyPath, assemblyBackupPath);
-                    // Install
-                    using (FileStream fs = new FileStream(assemblyPath, FileMode.OpenOrCreate, FileAccess.Write))
+                    try
                     {
-                        fs.SetLength(0);
-                        stream.CopyTo(fs);
-                        fs.Flush();
-                        stream.Close();
-                        fs.Close();
-                        Process process = Process.Start(assemblyPath);
-                        ownerProcess.CloseMainWindow();
-                        ownerProcess.Close();
-                        ownerProcess.Dispose();
-                        return true;
+                        // Install
+                        using (FileStream fs = new FileStream(assemblyPath, FileMode.OpenOrCreate, FileAccess.Write))
+                        {
+                            fs.SetLength(0);
+                            stream.CopyTo(fs);
+                            fs.Flush();
+                            stream.Close();
+                            fs.Close();
+                            if (!AuthenticodeSignature.IsSignedByPublisherOf(assemblyPath, assemblyBackupPath))
+                                throw new InvalidDataException("The downloaded version is not signed by the publisher of this installer.");
+                            Process process = Process.Start(assemblyPath);
+                            ownerProcess.CloseMainWindow();
+                            ownerProcess.Close();
+                            ownerProcess.Dispose();
+                            return true;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // put the running version back, so that it is there for the next start
+                        File.Delete(assemblyPath);
+                        File.Move(assemblyBackupPath, assemblyPath);
+                        MessageBox.Show("Could not install the new version: " + ex.Message, "Artisan Installer Update Failed", MessageBoxButtons.OK);
+                        return false;
                     }
                     
                 }
@@ -106,7 +119,7 @@ namespace RALRITIA.Setup
             }
             else
             {
-                ProcessStartInfo proc = new ProcessStartInfo(Assembly.GetExecutingAssembly().GetName().Name);
+                ProcessStartInfo proc = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location);
                 proc.Verb = "runas";
                 Process.Start(proc);
             }

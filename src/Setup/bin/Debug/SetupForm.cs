@@ -50,7 +50,7 @@ namespace RALRITIA.Setup
                     {
                         m_applicationGroups = new InstallerAppGroupList();
                         MessageBox.Show(
-                            "The installer was unable to contact the back-end located at '" + new Uri(GetApiUrl()).Host +
+                            "The installer was unable to contact the back-end located at '" + new Uri(client.ApiUrl).Host +
                             "', check your Internet connection and try again.\r\nIf this error persist you can request an offline installer package.",
                             "Error connecting to back-end", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
@@ -195,10 +195,13 @@ namespace RALRITIA.Setup
             btn.FixedWidth = true;
             listViewExtender.AddColumn(btn);
 
-            // reset labels
-            lblAppTitle.Text = "";
-            lblAppVersion.Text = "";
-            lblAppInfo.Text = "";
+            // reset labels, unless the offline package's application is shown
+            if (offlinePackage == null)
+            {
+                lblAppTitle.Text = "";
+                lblAppVersion.Text = "";
+                lblAppInfo.Text = "";
+            }
 
             this.SetStyle(ControlStyles.ResizeRedraw, true);
         }
@@ -388,8 +391,9 @@ namespace RALRITIA.Setup
                                     updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths, false), errorLog);
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            errorLog.AppendLine(ex.Message);
                         }
                     }
                 }
@@ -538,8 +542,8 @@ namespace RALRITIA.Setup
                             node.InnerText = ProcessValue(update.Value, instance,
                                 updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths, false);
                         else
-                            node.Attributes[update.Attribute].Value = ProcessValue(update.Value, instance,
-                                updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths, false);
+                            ((XmlElement)node).SetAttribute(update.Attribute, ProcessValue(update.Value, instance,
+                                updateInfo.InstallPath, updateInfo.InstallDataPath, part.DataPaths, false));
                     }
                 }
 
@@ -570,8 +574,9 @@ namespace RALRITIA.Setup
                     NBConnectionStringHelper.Add(connFile, string.Format("{0}/{1}/", iisSite.Host, iisApplication), connectionString,
                         part.SupportEncryptedConnectionString, conIdent);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    errorLog.AppendLine(ex.Message);
                 }
             }
 
