@@ -311,7 +311,7 @@ namespace RALRITIA.Setup
                                 wasAdded = true;
                             }
                         }
-                        if (!wasAdded) btnNext_Click(null, null);
+                        if (!wasAdded && isNext) btnNext_Click(null, null);
                     }
                     break;
                 case 10:
@@ -515,7 +515,7 @@ namespace RALRITIA.Setup
                 });
 
                 Boolean first = true;
-                client.DownloadProgress += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
+                Action<long?, long, double?> progress = (totalFileSize, totalBytesDownloaded, progressPercentage) =>
                 {
                     if (first)
                         ThreadUpdate(() =>
@@ -523,15 +523,22 @@ namespace RALRITIA.Setup
                             lblVerifyFilesStatus.Text = "Downloading installation files...";
                             return 0;
                         });
-                    else
-                        first = false;
+                    first = false;
                     ThreadUpdate(() =>
                     {
                         downloadProgress.Value = (int)(progressPercentage.Value);
                         return 0;
                     });
                 };
-                client.DownloadInstallPackage(fileName, selectedApplication.ID, selectedApplication.LatestVersion.ID, selectedApplication.LatestVersion.BetaID);
+                client.DownloadProgress += progress;
+                try
+                {
+                    client.DownloadInstallPackage(fileName, selectedApplication.ID, selectedApplication.LatestVersion.ID, selectedApplication.LatestVersion.BetaID);
+                }
+                finally
+                {
+                    client.DownloadProgress -= progress;
+                }
             }
             var extractDir = fileName.Substring(0, fileName.Length - 4);
             ThreadUpdate(() =>
@@ -783,6 +790,7 @@ namespace RALRITIA.Setup
             catch
             {
             }
+            appRoot.Close();
             return ret;
         }
 
@@ -800,6 +808,7 @@ namespace RALRITIA.Setup
             catch
             {
             }
+            appRoot.Close();
             return ret;
         }
     }

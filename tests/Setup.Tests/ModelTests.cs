@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RALRITIA.Common.Domain;
+using RALRITIA.Common.Domain.IIS;
 using RALRITIA.Common.Infrastructure;
 using RALRITIA.InstallerApi.Domain;
 using RALRITIA.Setup;
@@ -267,8 +268,13 @@ namespace Setup.Tests
         public void Job5_Remove_DeletesRecordsAndFiles_UnlessKeepFiles_WithTheOfflineRemoveManifest()
         {
             Seed(AppKey, root, "2.0.0.0", 8, "Core", a, b);
+            Put(AppKey + a + @"\Core", "SiteID", "7");  // a site removed by hand
+            Put(AppKey + b + @"\Core", "SiteID", 1);    // a number, not a string
+            var iis = new IISManager();
+            iis.AddApplication(iis.GetWebSites().Single(), b, root, "DefaultAppPool", false, false);
             foreach (var instance in new[] { a, b })
             {
+                Put(AppKey + instance + @"\Core", "IISApplication", instance);
                 Put(GroupKey + @"\Extra\" + instance, "Path", root);
                 Directory.CreateDirectory(root + @"\Sites\" + instance);
                 File.WriteAllText(root + @"\Sites\" + instance + @"\f.txt", instance);
@@ -277,7 +283,7 @@ namespace Setup.Tests
             // no remove manifest online: the mode page must take the offline package's
             Set("offlinePackage", new NBOfflinePackage { RManifest = { [41] = new RemoveManifest { Versions = { new RemoveManifestVersion { Parts =
             {
-                new InstallPart { Name = "Core", RegPath = "Core", RegistryUpdates = new[] { new InstallRegistry { Key = Hklm + GroupKey + @"\Extra\$instance$" } } }
+                new InstallPart { Name = "Core", RegPath = "Core", IsWebApplication = true, RegistryUpdates = new[] { new InstallRegistry { Key = Hklm + GroupKey + @"\Extra\$instance$" } } }
             } } } } } });
             Show(1);
             Set("Mode", SetupMode.Remove);
@@ -295,6 +301,7 @@ namespace Setup.Tests
                 Assert.Equal(keepFiles, File.Exists(root + @"\Sites\" + instance + @"\f.txt"));
             }
             Assert.False(Directory.Exists(root + @"\Sites\" + a));
+            Assert.DoesNotContain("/" + b, File.ReadAllText(Path.Combine(root, "Windows", "System32", "inetsrv", "config", "applicationHost.config")));
             AssertCompleted();
         }
 

@@ -116,7 +116,7 @@ namespace RALRITIA.Setup.Installer
 
             public long SiteID
             {
-                get { return long.TryParse(part.Key?.GetValue("SiteID", "-1") as string ?? "-1", out long id) ? id : -1L; }
+                get { return long.TryParse(Convert.ToString(part.Key?.GetValue("SiteID", "-1") ?? "-1"), out long id) ? id : -1L; }
                 set { part.Key?.SetValue("SiteID", $"{value}"); }
             }
 

@@ -412,7 +412,7 @@ namespace RALRITIA.Setup
             string iisApplication = @group.GetValue("IISApplication", "") as string;
             iisApplication = iisApplication.TrimEnd('/');
 
-            long.TryParse(@group.GetValue("SiteID", "-1") as string, out long iisSiteId);
+            long.TryParse(Convert.ToString(@group.GetValue("SiteID", "-1")), out long iisSiteId);
 
             IISSite iisSite = iisSites.Single(a => a.ID == iisSiteId);
 

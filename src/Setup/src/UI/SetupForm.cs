@@ -132,7 +132,7 @@ namespace RALRITIA.Setup
 						//Check to see if we are a repair installation
 						if (forApplication.ID == 1 && path.ToLower().EndsWith("\\utils"))
 						{
-							path = path.Substring(0, path.LastIndexOf("\\") + 1);
+							path = path.Substring(0, path.LastIndexOf("\\"));
 							iKey.SetValue("InstallPath", path);
 						}
 
@@ -213,6 +213,7 @@ namespace RALRITIA.Setup
 					}
 				}
 			}
+			appKey.Close();
 
 			//Check if additional instances
 			if (forApplication.CanUpgradeAppID > 0)
@@ -596,7 +597,7 @@ namespace RALRITIA.Setup
 				//Start processing and update install info
 				dbHost = ddlNewDbServer.Text;
 				dbCatalog = catalogName;
-				dbUser = tbxDbNewPassword.Text;			//This is just a fail safe, the real username and passwords will be transmitted via a connection string
+				dbUser = userName;			//This is just a fail safe, the real username and passwords will be transmitted via a connection string
 				dbPassword = tbxDbNewPassword.Text;		//But if we do not provide a user/pass checks will not work
 
 				// Create DB
@@ -613,7 +614,7 @@ namespace RALRITIA.Setup
 								cmd.CommandText = "CREATE DATABASE " + catalogName;
 								cmd.ExecuteNonQuery();
 							}
-							catch
+							catch (OleDbException ex) when (ex.Errors.Count > 0 && ex.Errors[0].NativeError == 1801)	// database already exists
 							{
 								if (MessageBox.Show(string.Format("A database with the name '{0}' already exists, continue using this database?", catalogName), "Database exists", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
 							}
@@ -770,6 +771,7 @@ namespace RALRITIA.Setup
 						break;
 					}
 				}
+				appKey.Close();
 
 				if (!string.IsNullOrEmpty(connectionString))
 				{

@@ -74,6 +74,7 @@ namespace RALRITIA.Setup
 					catch
 					{
 					}
+					regKey.Close();
 
 					var installPathFinal = removeInfo.InstallPath + @"\Sites\" + instance;
 
@@ -152,32 +153,39 @@ namespace RALRITIA.Setup
 								strIisApplication = strIisApplication.TrimEnd('/');
 								long iisSiteId;
 								// required for everything to work. Remove site even if everything else fails
-								long.TryParse(subKey.GetValue("SiteID", "-1") as string, out iisSiteId);
-								var site1 = iisSites.Single(a => a.ID == iisSiteId);
-								foreach (var vDir in part.VirtualDirectories)
+								long.TryParse(Convert.ToString(subKey.GetValue("SiteID", "-1")), out iisSiteId);
+								var site1 = iisSites.SingleOrDefault(a => a.ID == iisSiteId);
+								if (site1 == null)	// the site is gone already: nothing of it is left to clean up
 								{
-									if (vDir.IsApplication)
-									{
-										var vPath = string.Format("{0}/{1}", strIisApplication, vDir.VirtualDirectory).Replace("//", "/");
-										iisManager.RemoveApplication( site1, vPath);
-									}
-									else
-									{
-										iisManager.RemoveVPath( site1, strIisApplication, vDir.VirtualDirectory);
-									}
+									errorLog.AppendFormat("IIS site {0} was not found, its applications were not removed\r\n", iisSiteId);
 								}
-								try
+								else
 								{
-									iisManager.RemoveApplication( site1, strIisApplication);
-								}
-								catch (Exception ex)
-								{
-									errorLog.AppendFormat("Could not remove IIS Application: {2}\r\n   Site: {0}\r\n   AppPath: {1}\r\n", site1.Name, strIisApplication, ex.Message);
-									ThreadUpdate(() =>
+									foreach (var vDir in part.VirtualDirectories)
 									{
-										tbxRemovingError.Text = errorLog.ToString();
-										return 0;
-									});
+										if (vDir.IsApplication)
+										{
+											var vPath = string.Format("{0}/{1}", strIisApplication, vDir.VirtualDirectory).Replace("//", "/");
+											iisManager.RemoveApplication( site1, vPath);
+										}
+										else
+										{
+											iisManager.RemoveVPath( site1, strIisApplication, vDir.VirtualDirectory);
+										}
+									}
+									try
+									{
+										iisManager.RemoveApplication( site1, strIisApplication);
+									}
+									catch (Exception ex)
+									{
+										errorLog.AppendFormat("Could not remove IIS Application: {2}\r\n   Site: {0}\r\n   AppPath: {1}\r\n", site1.Name, strIisApplication, ex.Message);
+										ThreadUpdate(() =>
+										{
+											tbxRemovingError.Text = errorLog.ToString();
+											return 0;
+										});
+									}
 								}
 
 							}
