@@ -800,7 +800,6 @@ namespace RALRITIA.Common.Infrastructure
             if (package.Part.WriteAccessPaths != null)
             {
                 var hasCgi = package.Part.IsCgi;
-                var sbError = new StringBuilder();
 
                 if (!hasCgi && package.Part.VirtualDirectories != null)
                 {
