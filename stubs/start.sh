@@ -9,7 +9,7 @@ mkdir -p "$work"
 
 # --- build (when needed) ---
 exe="$top/src/bin/Debug/net48/Setup.exe"
-if [ ! -f "$exe" ] || [ -n "$(find "$top/src" -path "$top/src/obj" -prune -o -path "$top/src/bin/Debug/net48" -prune -o \
+if [ ! -f "$exe" ] || [ -n "$(find "$top/src" -path "$top/src/obj" -prune -o -path "$top/src/bin" -prune -o \
 		\( -name '*.cs' -o -name '*.resx' -o -name '*.csproj' \) -newer "$exe" -print -quit)" ]; then
 	dotnet build "$top/src/Setup.csproj"
 fi
