@@ -24,7 +24,7 @@ using Xunit;
 namespace Setup.Tests
 {
 	/// <summary>
-	/// Back-end jobs of issue 3, against the back-end stand-in (stubs/InstallerApi) started on a free 127.0.0.1 port.
+	/// The back-end calls, the offline package and the update check, against the back-end stand-in (stubs/InstallerApi) started on a free 127.0.0.1 port.
 	/// Not run in parallel: the offline test puts offline.dat next to Setup.exe for a moment.
 	/// </summary>
 	[Collection("Backend")]
@@ -96,7 +96,7 @@ namespace Setup.Tests
 			Directory.Delete(dir, true);
 		}
 
-		// Job 1: the groups and applications (what ApplicationGroups, SetAppInfo and the mode page ask); null with the back-end down, as for an update code.
+		// The groups and applications (what ApplicationGroups, SetAppInfo and the mode page ask); null with the back-end down, as for an update code.
 		[Fact]
 		public void ListsApplicationsFromTheBackEnd_AndNullWhenItIsDown()
 		{
@@ -121,7 +121,7 @@ namespace Setup.Tests
 			Assert.Null(down.GetBetaVersion("BETA2026"));
 		}
 
-		// Job 2: the package is downloaded with progress into the cache file name the form uses, then unpacked as verifyFilesWorker_DoWork does.
+		// The package is downloaded with progress into the cache file name the form uses, then unpacked as verifyFilesWorker_DoWork does.
 		[Fact]
 		public void DownloadsTheInstallPackageWithProgress_AndItUnpacksIntoTheCacheLayout()
 		{
@@ -146,7 +146,7 @@ namespace Setup.Tests
 			Assert.Equal("Settings", NBTableData.LoadFromFile(Path.Combine(extractDir, "Database", "Settings.dbd")).Name);
 		}
 
-		// Job 3: a valid update code lists the beta application (whose update manifest and package need its beta id); an unknown one is refused.
+		// A valid update code lists the beta application (whose update manifest and package need its beta id); an unknown one is refused.
 		[Fact]
 		public void UpdateCode_ValidListsTheBetaApplication_UnknownIsRefused()
 		{
@@ -166,7 +166,7 @@ namespace Setup.Tests
 			Assert.Empty(unknown.BetaApplications);
 		}
 
-		// Job 4: offline.dat next to Setup.exe selects its application and the encrypted .pkg is copied, decrypted, into the cache.
+		// offline.dat next to Setup.exe selects its application and the encrypted .pkg is copied, decrypted, into the cache.
 		[Fact]
 		public void OfflinePackage_SelectsItsApplication_AndDecryptsThePackageIntoTheCache()
 		{
@@ -229,7 +229,7 @@ namespace Setup.Tests
 				return encryptor.TransformFinalBlock(plain, 0, plain.Length);
 		}
 
-		// Job 5 (Program.CheckForUpdate is only followed through the code): a published version is newer only above the running Setup.exe's.
+		// Program.CheckForUpdate is only followed through the code: a published version is newer only above the running Setup.exe's.
 		[Fact]
 		public void PackageInfo_IsNewerOnlyAboveTheRunningSetupVersion()
 		{

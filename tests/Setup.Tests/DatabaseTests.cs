@@ -27,7 +27,7 @@ using static Setup.Tests.TestRegistry;
 namespace Setup.Tests
 {
     /// <summary>
-    /// Database jobs (issue 6) against the SQL Server stand-in (stubs/SqlServerStandIn, registered in App.config):
+    /// The installer's database work against the SQL Server stand-in (stubs/SqlServerStandIn, registered in App.config):
     /// DbFactory points at it and every statement it is sent is read back from its log.
     /// </summary>
     public class DatabaseTests : IDisposable

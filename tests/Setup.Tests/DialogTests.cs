@@ -12,7 +12,7 @@ using static Setup.Tests.FormReflection;
 namespace Setup.Tests
 {
 	/// <summary>
-	/// The repair list's "Change" column and its dialog, of issue 7 (needs an X display: xvfb-run).
+	/// The repair list's "Change" column and its dialog (needs an X display: xvfb-run).
 	/// </summary>
 	[Collection("Backend")]
 	public class DialogTests : IClassFixture<WindowTests.Backend>

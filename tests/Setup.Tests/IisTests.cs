@@ -26,7 +26,7 @@ using static Setup.Tests.TestRegistry;
 namespace Setup.Tests
 {
     /// <summary>
-    /// IIS jobs (issue 5), each run on a temporary copy of stubs/applicationHost.config that windir points at.
+    /// The installer's IIS work, each test run on a temporary copy of stubs/applicationHost.config that windir points at.
     /// </summary>
     public class IisTests : IDisposable
     {

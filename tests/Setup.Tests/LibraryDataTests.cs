@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Setup.Tests
 {
-	// Library jobs 1-6 of issue 2: structure compare scripts, structure/data files, file scan,
+	// The libraries' data classes: structure compare scripts, structure/data files, file scan,
 	// NBConnections.xml, XML documents from manifests, install placeholders.
 	public class LibraryDataTests : IDisposable
 	{
@@ -64,7 +64,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job1_StructureFileComparedWithDatabaseGivesSqlScripts()
+		public void StructureFileComparedWithDatabaseGivesSqlScripts()
 		{
 			var file = Path.Combine(dir, "Structure.db");
 			Model().SaveToFile(file);
@@ -143,7 +143,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job2_StructureAndTableDataFilesSaveAndLoad()
+		public void StructureAndTableDataFilesSaveAndLoad()
 		{
 			var file = Path.Combine(dir, "Structure.db");
 			var model = Model();
@@ -186,7 +186,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job3_ScanFindsNewUpdatedUnchangedAndDeletedFiles()
+		public void ScanFindsNewUpdatedUnchangedAndDeletedFiles()
 		{
 			var site = Path.Combine(dir, "site");
 			Directory.CreateDirectory(Path.Combine(site, "bin"));
@@ -225,7 +225,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job4_ConnectionsFileIsEncryptedWithDpapiAndReadBack()
+		public void ConnectionsFileIsEncryptedWithDpapiAndReadBack()
 		{
 			var file = Path.Combine(dir, "App_Data", "NBConnections.xml");
 			var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Artisan\Installer");
@@ -267,7 +267,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job5_XmlDocumentsAreCreatedAndUpdated()
+		public void XmlDocumentsAreCreatedAndUpdated()
 		{
 			var errors = new StringBuilder();
 			Func<string, string> pv = s => s.Replace("$installpath$", dir).Replace("$instance$", "prod");
@@ -305,7 +305,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job6_ProcessValueReplacesPlaceholders()
+		public void ProcessValueReplacesPlaceholders()
 		{
 			var app = new InstallerApplication { Name = "TestAppG" };
 			app.LatestVersion.Version = "2.1";

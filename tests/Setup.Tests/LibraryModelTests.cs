@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Setup.Tests
 {
-	// Library job 7 of issue 2: the Rentara.Domain models.
+	// The Rentara.Domain models.
 	public class LibraryModelTests
 	{
 		static NBBitVector Bits(params int[] set)
@@ -25,7 +25,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_BitVectorSetsAndSerialization()
+		public void BitVectorSetsAndSerialization()
 		{
 			var a = Bits(1, 70);
 			var b = Bits(1, 5);
@@ -57,7 +57,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_LicenseTypeLevelAndExpiry()
+		public void LicenseTypeLevelAndExpiry()
 		{
 			var demo = new NBLicense("X", DateTime.Today.AddDays(-30), 2, 1, 0x31, 0);
 			Assert.True(demo.IsValid && !demo.Expired);
@@ -77,7 +77,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_MultilingualTextFallsBackToEnglish()
+		public void MultilingualTextFallsBackToEnglish()
 		{
 			var text = new NBMultilingual();
 			text["EN"] = "Hello";
@@ -97,7 +97,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_SettingsErrorsForRequiredAndDirectory()
+		public void SettingsErrorsForRequiredAndDirectory()
 		{
 			var s = new Settings { DataFolder = "/no/such/folder" };
 			var errors = s.GetErrors();
@@ -113,7 +113,7 @@ namespace Setup.Tests
 		public class B { public int Id { get; set; } public string Name { get; set; } public int Code { get; set; } }
 
 		[Fact]
-		public void Job7_SerializerAndPropertyCopies()
+		public void SerializerAndPropertyCopies()
 		{
 			var a = new A { Id = 4, Name = "four", Code = "x" };
 			var b = RentaraSerializer.CopyObj(a, new B { Code = 9 });
@@ -129,7 +129,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_UserRolesGroupsAttributesAndXml()
+		public void UserRolesGroupsAttributesAndXml()
 		{
 			var admins = new NBUserGroup { Id = 2, Name = "Admins" };
 			admins.Roles.Add(new NBRole(7, "Manage", ""));
@@ -158,7 +158,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_UserGroupAndSiteMapTrees()
+		public void UserGroupAndSiteMapTrees()
 		{
 			var groups = new NBUserGroupList
 			{
@@ -189,7 +189,7 @@ namespace Setup.Tests
 		public class Row { public int Id { get; set; } public byte[] Data { get; set; } public string Name; }
 
 		[Fact]
-		public void Job7_DbObjectMapFlagsAndExpressions()
+		public void DbObjectMapFlagsAndExpressions()
 		{
 			var row = new Row { Id = 3, Name = "n" };
 			var map = new NBDbObjectMap<Row>(row);
@@ -210,7 +210,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public void Job7_RoleAndResourceTableLists()
+		public void RoleAndResourceTableLists()
 		{
 			var roles = new NBRoleList { new NBRole(1, "Read", ""), new NBRole(2, "Write", "") };
 			Assert.True(roles.HasRole("Write") && roles.ContainsRole(1) && !roles.HasRole(3));
@@ -228,7 +228,7 @@ namespace Setup.Tests
 		}
 
 		[Fact]
-		public async Task Job7_MailMessagesReachSmtpServer()
+		public async Task MailMessagesReachSmtpServer()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();

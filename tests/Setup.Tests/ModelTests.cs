@@ -27,7 +27,7 @@ using static Setup.Tests.TestRegistry;
 namespace Setup.Tests
 {
     /// <summary>
-    /// Installation model jobs (issue 4): the wizard's install, update, upgrade, repair and remove runs, each on a form
+    /// The installation model: the wizard's install, update, upgrade, repair and remove runs, each on a form
     /// built as the program builds it, with a small back-end (an HttpListener answering the client from a route table)
     /// a copy of stubs/applicationHost.config as IIS and stubs/SqlServerStandIn as SQL Server. The product builds its paths
     /// with backslashes: run under MONO_IOMAP=all, as the program runs.
@@ -37,7 +37,7 @@ namespace Setup.Tests
     {
         private const string Hklm = @"HKEY_LOCAL_MACHINE\";
         private const string InstallerKey = @"Software\Artisan\Installer\"; // as SetupForm.GetApiUrl opens it
-        // a group of its own per test: Mono's registry keeps handles the first commit leaves open
+        // a group of its own per test: Mono's registry keeps handles the program leaves open
         private readonly string Group = "ModelTests" + Guid.NewGuid().ToString("N").Substring(0, 8), GroupKey, AppKey, OldKey;
 
         private readonly string root = Path.Combine(Path.GetTempPath(), "ModelTests" + Guid.NewGuid().ToString("N"));
@@ -79,7 +79,7 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void Job1_Install_WritesRegistryFilesDirectoriesXmlRegistryUpdatesReplacementsAndRunsExecLines()
+        public void Install_WritesRegistryFilesDirectoriesXmlRegistryUpdatesReplacementsAndRunsExecLines()
         {
             File.WriteAllText(Path.Combine(root, "mark.sh"), "#!/bin/sh\ntouch '" + Path.Combine(root, "executed") + "'\n");
             Process.Start("chmod", "+x " + Path.Combine(root, "mark.sh")).WaitForExit();
@@ -140,7 +140,7 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void Job2_Update_UpdatesCheckedInstancesBehindAppOffline_AndSkipsUnchecked()
+        public void Update_UpdatesCheckedInstancesBehindAppOffline_AndSkipsUnchecked()
         {
             Seed(AppKey, root, "1.0.0.0", 7, "Web", a, b);
             foreach (var (instance, app) in new[] { (a, "a"), (b, "b") })
@@ -172,7 +172,7 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void Job3_Upgrade_MovesFoldersInstallsTheNewApplication_AndMarksTheOldInstanceUpgraded()
+        public void Upgrade_MovesFoldersInstallsTheNewApplication_AndMarksTheOldInstanceUpgraded()
         {
             string oldRoot = root + @"\old", newRoot = root + @"\new";
             Seed(OldKey, oldRoot, "1.5.0.0", 5, "Core", a, b);
@@ -245,7 +245,7 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void Job4_Repair_RestoresTheFilesOfTheInstalledVersion()
+        public void Repair_RestoresTheFilesOfTheInstalledVersion()
         {
             Seed(AppKey, root, "1.0.0.0", 7, "Core", a);
             Directory.CreateDirectory(root + @"\Sites\" + a);
@@ -265,7 +265,7 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void Job5_Remove_DeletesRecordsAndFiles_UnlessKeepFiles_WithTheOfflineRemoveManifest()
+        public void Remove_DeletesRecordsAndFiles_UnlessKeepFiles_WithTheOfflineRemoveManifest()
         {
             Seed(AppKey, root, "2.0.0.0", 8, "Core", a, b);
             Put(AppKey + a + @"\Core", "SiteID", "7");  // a site removed by hand
@@ -333,7 +333,7 @@ namespace Setup.Tests
                 return k?.GetValue(name);
         }
 
-        // Mono's registry writes a key the first commit opened as "...\{instance}\" to disk about three seconds later.
+        // Mono's registry writes a key the program opened as "...\{instance}\" to disk about three seconds later.
         private static void Settle() => Thread.Sleep(4000);
 
         private void CacheFile(string files, string text)

@@ -13,7 +13,7 @@ using Xunit;
 namespace Setup.Tests
 {
 	/// <summary>
-	/// Window jobs of issue 7 through SetupForm as Program builds it (needs an X display: xvfb-run).
+	/// The wizard window through SetupForm as Program builds it (needs an X display: xvfb-run).
 	/// The back-end stand-in answers from a copy of its sample data whose group is renamed, so the
 	/// installations these tests seed in HKLM are their own.
 	/// </summary>
