@@ -307,7 +307,6 @@ namespace RALRITIA.Setup
                 });
                 return value;
             }
-            control = properties[index];
             if (control is CheckBox cbx)
             {
                 ThreadUpdate(() =>
@@ -317,7 +316,6 @@ namespace RALRITIA.Setup
                 });
                 return value;
             }
-            control = properties[index];
             if (control is ComboBox ddl)
             {
                 ThreadUpdate(() =>

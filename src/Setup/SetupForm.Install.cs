@@ -270,29 +270,29 @@ namespace RALRITIA.Setup {
                 RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regPath, true);
                 if (regKey == null) regKey = Registry.LocalMachine.CreateSubKey(regPath);
 
-                string regValueD = null;
+                string regValueDefault = null;
                 foreach (Match match in matches) {
-                    string privRegValue = null;
+                    string regValue = null;
                     string regSubfolder = match.Groups[1].Value;
                     string regValueKey = match.Groups[2].Value;
                     if (match.Groups.Count > 3 && !string.IsNullOrEmpty(match.Groups[3].Value))
-                        regValueD = match.Groups[3].Value.Substring(1);
+                        regValueDefault = match.Groups[3].Value.Substring(1);
                     else
-                        regValueD = "";
+                        regValueDefault = "";
                     if (!string.IsNullOrEmpty(regSubfolder)) {
                         RegistryKey sfKey = regKey.OpenSubKey(regSubfolder);
                         if (sfKey != null) {
                             try {
-                                privRegValue = sfKey.GetValue(regValueKey) as string;
+                                regValue = sfKey.GetValue(regValueKey) as string;
                             } catch { }
                             sfKey.Close();
                         }
                     } else {
                         try {
-                            privRegValue = regKey.GetValue(regValueKey) as string;
+                            regValue = regKey.GetValue(regValueKey) as string;
                         } catch { }
                     }
-                    value = value.Replace(match.Value, privRegValue ?? regValueD);
+                    value = value.Replace(match.Value, regValue ?? regValueDefault);
                 }
             }
 
@@ -371,7 +371,7 @@ namespace RALRITIA.Setup {
         }
         
         void RunInstallProcess(InstallationInformation installation, InstallPart part) {
-            bool is64Bit = IntPtr.Size == 8;
+            bool is64Bit = SysIs64Bit;
 
             var allowInstall = true;
 
@@ -384,16 +384,16 @@ namespace RALRITIA.Setup {
             allowInstall = !sameVersion;
             destination.Ensure();
 
-            using (var regInstance = installation.GetRegistry()) {
-                using (var mainInstance = regInstance.GetInstance()) {
-                    mainInstance.Ensure();
+            using (var installationRegistry = installation.GetRegistry()) {
+                using (var instanceRegistry = installationRegistry.GetInstance()) {
+                    instanceRegistry.Ensure();
 
-                    mainInstance.WriteInstallInformation(installation);
+                    instanceRegistry.WriteInstallInformation(installation);
 
-                    var partInstance = mainInstance.GetPartRegistry(part);
-                    partInstance.Ensure();
+                    var partRegistry = instanceRegistry.GetPartRegistry(part);
+                    partRegistry.Ensure();
 
-                    partInstance.InstallPath = (string)destination;
+                    partRegistry.InstallPath = (string)destination;
 
                     if (part.IsService) {
                         EnterServiceScope(part.ServiceName, (service) => {
@@ -411,11 +411,11 @@ namespace RALRITIA.Setup {
                     fileIO.CopyDirectories(installation, part, FileIODirectoryCopyMode.BeforeInstall);   // If we have any specialized directory settings
 
                     if (part.IsWebApplication) {
-                        iisApplicationService.Install(installation, destination, mainInstance, part);
+                        iisApplicationService.Install(installation, destination, instanceRegistry, part);
                     }
 
                     if (part.HasDb) {
-                        databaseService.Install(installation, partInstance, part, databasePath);
+                        databaseService.Install(installation, partRegistry, part, databasePath);
                     }
                     databaseService.InstallOdbcDrivers(installation, part);
 
@@ -423,15 +423,15 @@ namespace RALRITIA.Setup {
                         for (var propI = 0; propI < part.Properties.Count; propI++) {
                             var propC = part.Properties[propI];
 
-                            if (!propC.RegistryName.Contains('\\')) partInstance.Key.SetValue(propC.RegistryName, installation.Properties.Get(propC));
+                            if (!propC.RegistryName.Contains('\\')) partRegistry.Key.SetValue(propC.RegistryName, installation.Properties.Get(propC));
                             else {
                                 var regPath = propC.RegistryName.Substring(0, propC.RegistryName.LastIndexOf('\\') + 1);
                                 var regName = propC.RegistryName.Substring(regPath.Length);
 
-                                var sRegInst = Registry.LocalMachine.OpenSubKey(regInstance.Path + regPath.Trim('\\'), true);
-                                if (sRegInst == null) sRegInst = Registry.LocalMachine.CreateSubKey(regInstance.Path + regPath.Trim('\\'));
-                                sRegInst.SetValue(regName, installation.Properties.Get(propC));
-                                sRegInst.Close();
+                                var subKey = Registry.LocalMachine.OpenSubKey(installationRegistry.Path + regPath.Trim('\\'), true);
+                                if (subKey == null) subKey = Registry.LocalMachine.CreateSubKey(installationRegistry.Path + regPath.Trim('\\'));
+                                subKey.SetValue(regName, installation.Properties.Get(propC));
+                                subKey.Close();
                             }
                         }
                     }

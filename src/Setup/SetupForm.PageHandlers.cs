@@ -315,11 +315,11 @@ namespace RALRITIA.Setup
 		private bool IsVersionNewer(string installedVersion, string packageVersion)
 		{
 			//Get beta info
-			int installedIsBeta;
-			int packageIsBeta;
+			int installedBetaValue;
+			int packageBetaValue;
 			bool installedVersionIsBeta;
 			bool packageVersionIsBeta;
-			GetBetaVersionInfo(ref installedVersion, ref packageVersion, out installedIsBeta, out packageIsBeta, out installedVersionIsBeta, out packageVersionIsBeta);
+			GetBetaVersionInfo(ref installedVersion, ref packageVersion, out installedBetaValue, out packageBetaValue, out installedVersionIsBeta, out packageVersionIsBeta);
 			//Get version and compare
 			string[] installedParts = installedVersion.Split('.');
 			string[] packageParts = packageVersion.Split('.');
@@ -355,7 +355,7 @@ namespace RALRITIA.Setup
 					return false;
 
 				//Check Beta
-				return (packageIsBeta > installedIsBeta);
+				return (packageBetaValue > installedBetaValue);
 			}
 		}
 
@@ -367,15 +367,15 @@ namespace RALRITIA.Setup
 			packageVersionIsBeta = packageVersion.Contains('B') || packageVersion.Contains('U');
 			// installed
 			if (installedVersionIsBeta) {
-				int installedBetaVal = installedVersion.Contains('B') ? installedVersion.IndexOf('B') : installedVersion.IndexOf('U');
-				if (!int.TryParse(installedVersion.Substring(installedBetaVal + 1), out installedVersionBetaValue)) installedVersionBetaValue = 0;
-				installedVersion = installedVersion.Remove(installedBetaVal);
+				int installedBetaIndex = installedVersion.Contains('B') ? installedVersion.IndexOf('B') : installedVersion.IndexOf('U');
+				if (!int.TryParse(installedVersion.Substring(installedBetaIndex + 1), out installedVersionBetaValue)) installedVersionBetaValue = 0;
+				installedVersion = installedVersion.Remove(installedBetaIndex);
 			}
 			// package
 			if (packageVersionIsBeta) {
-				int packageBetaVal = packageVersion.Contains('B') ? packageVersion.IndexOf('B') : packageVersion.IndexOf('U');
-				if (!int.TryParse(packageVersion.Substring(packageBetaVal + 1), out packageVersionBetaValue)) packageVersionBetaValue = 0;
-				packageVersion = packageVersion.Remove(packageBetaVal);
+				int packageBetaIndex = packageVersion.Contains('B') ? packageVersion.IndexOf('B') : packageVersion.IndexOf('U');
+				if (!int.TryParse(packageVersion.Substring(packageBetaIndex + 1), out packageVersionBetaValue)) packageVersionBetaValue = 0;
+				packageVersion = packageVersion.Remove(packageBetaIndex);
 			}
 		}
 

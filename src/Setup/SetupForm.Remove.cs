@@ -23,7 +23,7 @@ namespace RALRITIA.Setup
 		#region remove
 		void RunRemoveProcess()
 		{
-			var is64bits = IntPtr.Size == 8;
+			var is64bits = SysIs64Bit;
 
 			Domain.UpdateInfo removeInfo = null;
 			bool keepDb = false;
@@ -92,9 +92,7 @@ namespace RALRITIA.Setup
 						return 0;
 					});
 
-					var manifest = remManifest.GetManifest( removeInfo.VersionID);
-
-					foreach (var part in manifest.Parts)
+					foreach (var part in remManifest.GetManifest( removeInfo.VersionID).Parts)
 					{
 						string fullPath = string.Format("{0}\\{1}\\", regPath, part.RegPath);
 						using (var subKey = Registry.LocalMachine.OpenSubKey(fullPath, true))
@@ -154,8 +152,8 @@ namespace RALRITIA.Setup
 								long iisSiteId;
 								// required for everything to work. Remove site even if everything else fails
 								long.TryParse(Convert.ToString(subKey.GetValue("SiteID", "-1")), out iisSiteId);
-								var site1 = iisSites.SingleOrDefault(a => a.ID == iisSiteId);
-								if (site1 == null)	// the site is gone already: nothing of it is left to clean up
+								var iisSite = iisSites.SingleOrDefault(a => a.ID == iisSiteId);
+								if (iisSite == null)	// the site is gone already: nothing of it is left to clean up
 								{
 									errorLog.AppendFormat("IIS site {0} was not found, its applications were not removed\r\n", iisSiteId);
 								}
@@ -166,20 +164,20 @@ namespace RALRITIA.Setup
 										if (vDir.IsApplication)
 										{
 											var vPath = string.Format("{0}/{1}", strIisApplication, vDir.VirtualDirectory).Replace("//", "/");
-											iisManager.RemoveApplication( site1, vPath);
+											iisManager.RemoveApplication( iisSite, vPath);
 										}
 										else
 										{
-											iisManager.RemoveVPath( site1, strIisApplication, vDir.VirtualDirectory);
+											iisManager.RemoveVPath( iisSite, strIisApplication, vDir.VirtualDirectory);
 										}
 									}
 									try
 									{
-										iisManager.RemoveApplication( site1, strIisApplication);
+										iisManager.RemoveApplication( iisSite, strIisApplication);
 									}
 									catch (Exception ex)
 									{
-										errorLog.AppendFormat("Could not remove IIS Application: {2}\r\n   Site: {0}\r\n   AppPath: {1}\r\n", site1.Name, strIisApplication, ex.Message);
+										errorLog.AppendFormat("Could not remove IIS Application: {2}\r\n   Site: {0}\r\n   AppPath: {1}\r\n", iisSite.Name, strIisApplication, ex.Message);
 										ThreadUpdate(() =>
 										{
 											tbxRemovingError.Text = errorLog.ToString();

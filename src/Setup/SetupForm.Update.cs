@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace RALRITIA.Setup {
   public partial class SetupForm : Form {
     private void RunUpdateProcess() {
-      bool is64bit = IntPtr.Size == 8;
+      bool is64bit = SysIs64Bit;
       RALRITIA.Setup.Domain.UpdateInfo updateInfo = null;
       ThreadUpdate(() => {
         if (inRepairMode)
@@ -99,7 +99,7 @@ h1 { font-size: 16px; }
             });
             continue;
           }
-          var backupLocation = string.Format("{0}\\{1}", updateInfo.InstallPath, ProcessValue(@"Sites\$instance$\$InstallerActions$\", instance, updateInfo.InstallPath, updateInfo.InstallDataPath, null));
+          var scriptPath = string.Format("{0}\\{1}", updateInfo.InstallPath, ProcessValue(@"Sites\$instance$\$InstallerActions$\", instance, updateInfo.InstallPath, updateInfo.InstallDataPath, null));
           ThreadUpdate(() => {
             try {
               lblSubTitle.Text = string.Format("{3}: {0} ({1}/{2})", currentSiteName, instanceCount++, updateInfo.Instances.Count, inRepairMode ? "Repairing" : "Updating");
@@ -269,7 +269,7 @@ h1 { font-size: 16px; }
               UpdateWebApplication(updateInfo, webSites, instance, part, regPart, wwwPath, errorLog);
             }
             if (!inChangeDbMode && part.HasDb) {
-              UpdateDatabase(updateInfo, errorLog, dbPath, instance, part, regPart, backupLocation);
+              UpdateDatabase(updateInfo, errorLog, dbPath, instance, part, regPart, scriptPath);
             }
             if (part.OdbcDataSources != null && part.OdbcDataSources.Length > 0) {
               ThreadUpdate(() => {
@@ -419,10 +419,10 @@ h1 { font-size: 16px; }
             }
             if (!inChangeDbMode && part.IsService && !serviceSkipList.Contains(part.ServiceName)) {
               if (!serviceStopList.Contains(wwwPath)) {
-                var service = wwwPath + "\\" + part.ServiceExe;
-                if (!System.IO.File.Exists(service)) service = string.Format("{0}\\{1}", updateInfo.InstallPath, part.ServiceExe);
-                if (System.IO.File.Exists(service)) {
-                  System.Diagnostics.Process.Start(service, "/install");
+                var serviceExe = wwwPath + "\\" + part.ServiceExe;
+                if (!System.IO.File.Exists(serviceExe)) serviceExe = string.Format("{0}\\{1}", updateInfo.InstallPath, part.ServiceExe);
+                if (System.IO.File.Exists(serviceExe)) {
+                  System.Diagnostics.Process.Start(serviceExe, "/install");
                   for (int checkController = 0; checkController < 6000; checkController++) {
                     EnterServiceScope(part.ServiceName, (controller) => {
                       checkController = 100000;
@@ -465,10 +465,10 @@ h1 { font-size: 16px; }
             serviceStopList.Add(wwwPath);
             regPart.Close();
           }
-          if (!inChangeDbMode && System.IO.Directory.Exists(backupLocation)) {
+          if (!inChangeDbMode && System.IO.Directory.Exists(scriptPath)) {
             try {
-              var backupFiles = System.IO.Directory.GetFiles(backupLocation, @"*.bat", System.IO.SearchOption.TopDirectoryOnly);
-              if (backupFiles.Length > 0) {
+              var batchFiles = System.IO.Directory.GetFiles(scriptPath, @"*.bat", System.IO.SearchOption.TopDirectoryOnly);
+              if (batchFiles.Length > 0) {
                 errorLog.AppendLine("Executing additional processes...");
                 ThreadUpdate(() => {
                   lblUpdateStatus.Text = "Executing additional processes...";
@@ -476,7 +476,7 @@ h1 { font-size: 16px; }
                   installProgress.Visible = true;
                   return 0;
                 });
-                foreach (var exec in backupFiles) {
+                foreach (var exec in batchFiles) {
                   try {
                     errorLog.AppendLine(string.Format("> {0}", exec));
                     System.Diagnostics.Process.Start(exec);

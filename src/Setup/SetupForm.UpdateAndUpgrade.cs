@@ -247,10 +247,10 @@ namespace RALRITIA.Setup
         /// <param name="dbFiles">Source path of database files</param>
         /// <param name="instance">Instance identifier</param>
         /// <param name="part">Part being updated</param>
-        /// <param name="group">IIS Connection Information Registry</param>
+        /// <param name="regPart">IIS Connection Information Registry</param>
         /// <param name="scriptPath">Source path of instance scripts</param>
         private void UpdateDatabase(UpdateInfo updateInfo, StringBuilder errorLog, string dbFiles,
-            string instance, InstallPart part, RegistryKey group, string scriptPath)
+            string instance, InstallPart part, RegistryKey regPart, string scriptPath)
         {
             ThreadUpdate(() =>
             {
@@ -260,7 +260,7 @@ namespace RALRITIA.Setup
             });
 
             string connectionString =
-                NBConnectionStringHelper.DecryptAndRebuild(group.GetValue("ConnectionString") as string, instance);
+                NBConnectionStringHelper.DecryptAndRebuild(regPart.GetValue("ConnectionString") as string, instance);
 
             NBDbTableCollection databaseModel =
                 NBDbTableCollection.LoadFromFile(dbFiles + "Structure.db");
@@ -400,7 +400,7 @@ namespace RALRITIA.Setup
             }
         }
 
-        private void UpdateWebApplication(UpdateInfo updateInfo, IISSite[] iisSites, string instance, InstallPart part, RegistryKey group, string destination, StringBuilder errorLog)
+        private void UpdateWebApplication(UpdateInfo updateInfo, IISSite[] iisSites, string instance, InstallPart part, RegistryKey regPart, string destination, StringBuilder errorLog)
         {
             ThreadUpdate(() =>
             {
@@ -409,10 +409,10 @@ namespace RALRITIA.Setup
                 return 0;
             });
 
-            string iisApplication = @group.GetValue("IISApplication", "") as string;
+            string iisApplication = regPart.GetValue("IISApplication", "") as string;
             iisApplication = iisApplication.TrimEnd('/');
 
-            long.TryParse(Convert.ToString(@group.GetValue("SiteID", "-1")), out long iisSiteId);
+            long.TryParse(Convert.ToString(regPart.GetValue("SiteID", "-1")), out long iisSiteId);
 
             IISSite iisSite = iisSites.Single(a => a.ID == iisSiteId);
 
@@ -555,7 +555,7 @@ namespace RALRITIA.Setup
                 try
                 {
                     string connectionString =
-                        NBConnectionStringHelper.DecryptAndRebuild(group.GetValue("ConnectionString") as string, instance);
+                        NBConnectionStringHelper.DecryptAndRebuild(regPart.GetValue("ConnectionString") as string, instance);
                     string connFile = string.Format("{0}\\App_Data\\NBConnections.xml", destination);
 
                     if (!String.IsNullOrEmpty(part.NBConnectionPath))
@@ -617,7 +617,7 @@ namespace RALRITIA.Setup
                         path = "\\" + path;
                     }
 
-                    DirectoryAccess.GrantModify(path, group.GetValue("PoolUser", "NetworkService") as string);
+                    DirectoryAccess.GrantModify(path, regPart.GetValue("PoolUser", "NetworkService") as string);
 
                     if (isCgi)
                     {

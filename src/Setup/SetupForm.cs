@@ -62,7 +62,7 @@ namespace RALRITIA.Setup
                 foreach(var odbc in part.OdbcDataSources)
                 {
                     hasOdbc = true;
-                    is32BitOdbc = odbc.Is32Bit && IntPtr.Size == 8;
+                    is32BitOdbc = odbc.Is32Bit && SysIs64Bit;
                     break;
                 }
                 if (hasOdbc) break;
@@ -73,7 +73,7 @@ namespace RALRITIA.Setup
             sb.AppendLine();
             sb.AppendLine("System Requirements");
             sb.AppendLine("────────────────────────");
-            sb.AppendLine(iisManager.GetPreRequiermentStatus((mf.PreRequirements & InstallPreRequirements.AspNet2) == InstallPreRequirements.AspNet2,
+            sb.AppendLine(iisManager.GetPreRequirementStatus((mf.PreRequirements & InstallPreRequirements.AspNet2) == InstallPreRequirements.AspNet2,
                 (mf.PreRequirements & InstallPreRequirements.AspNet4) == InstallPreRequirements.AspNet4,
                 (mf.PreRequirements & InstallPreRequirements.CGI) == InstallPreRequirements.CGI,
                 (mf.PreRequirements & InstallPreRequirements.WCF) == InstallPreRequirements.WCF,
@@ -224,7 +224,7 @@ namespace RALRITIA.Setup
                 case 2:
                     ddlInstallPath.Items.Clear();
                     ddlInstallPath.Items.AddRange(GetUpdateInfo(selectedApplication, false).ToArray());
-                    BindManifset();
+                    BindManifest();
                     break;
                 case 4:
                     VerifyFiles();
@@ -272,7 +272,7 @@ namespace RALRITIA.Setup
                         lblSubTitle.Text = "Installation Properties";
                         installProperties.Clear();
                         var wasAdded = false;
-                        var registyKeyPath = String.Format(@"Software\{0}\{1}\", selectedGroup.Name, selectedApplication.Name);
+                        var registryKeyPath = String.Format(@"Software\{0}\{1}\", selectedGroup.Name, selectedApplication.Name);
                         foreach (var prop in currentPart.Properties)
                         {
                             if (prop.IgnoreIfInRegistry)
@@ -282,7 +282,7 @@ namespace RALRITIA.Setup
                                 {
                                     var keyPart = prop.RegistryName.Substring(0, prop.RegistryName.LastIndexOf('\\') + 1);
                                     var valuePart = prop.RegistryName.Substring(keyPart.Length);
-                                    var key = Registry.LocalMachine.OpenSubKey(registyKeyPath + keyPart.Trim('\\'), true);
+                                    var key = Registry.LocalMachine.OpenSubKey(registryKeyPath + keyPart.Trim('\\'), true);
                                     if (key != null)
                                     {
                                         installedValue = key.GetValue(valuePart);
@@ -372,7 +372,7 @@ namespace RALRITIA.Setup
             }
         }
 
-        private void BindManifset()
+        private void BindManifest()
         {
             while (tabOrder.Count > 4)
                 tabOrder.RemoveAt(4);
@@ -383,7 +383,7 @@ namespace RALRITIA.Setup
                 case SetupMode.Install:
                     tabOrder.Add(4);
                     manifest = GetInstallManifest();
-                    btnNext.Enabled = CheckPreRequierments();
+                    btnNext.Enabled = CheckPreRequirements();
                     ddlInstallPath.Text = manifest.InstallPath;
                     foreach (var part in manifest.Parts)
                     {
@@ -419,7 +419,7 @@ namespace RALRITIA.Setup
                         else
                             manifest = client.GetUpdateManifest(selectedApplication.ID, -1, selectedApplication.LatestVersion.ID);
                     }
-                    btnNext.Enabled = CheckPreRequierments();
+                    btnNext.Enabled = CheckPreRequirements();
                     tabOrder.Add(10);
                     tabWizard.SelectedIndex = 10;
                     HandleWizardChange(true);
@@ -461,9 +461,9 @@ namespace RALRITIA.Setup
             return true;
         }
 
-        private bool CheckPreRequierments()
+        private bool CheckPreRequirements()
         {
-            bool ret = iisManager.CheckPreRequierments((manifest.PreRequirements & InstallPreRequirements.AspNet2) == InstallPreRequirements.AspNet2,
+            bool ret = iisManager.CheckPreRequirements((manifest.PreRequirements & InstallPreRequirements.AspNet2) == InstallPreRequirements.AspNet2,
                 (manifest.PreRequirements & InstallPreRequirements.AspNet4) == InstallPreRequirements.AspNet4,
                 (manifest.PreRequirements & InstallPreRequirements.CGI) == InstallPreRequirements.CGI,
                 (manifest.PreRequirements & InstallPreRequirements.WCF) == InstallPreRequirements.WCF,
@@ -621,8 +621,7 @@ namespace RALRITIA.Setup
             {
                 if (appRoot == null)
                     appRoot = Registry.LocalMachine.CreateSubKey(appKey);
-                var ret = appRoot.GetSubKeyNames();
-                return ret;
+                return appRoot.GetSubKeyNames();
             }
             finally
             {
@@ -633,7 +632,7 @@ namespace RALRITIA.Setup
         private void PopulateInstallTarget()
         {
             lblSubTitle.Text = "Select Installation Address";
-            tbxVirtualDirectory.Text = ProcessValue(currentPart.DefaultVDir, instanceGuid, "", "", (string[])null, false, (InstallationPropertyInformationCollection)null);
+            tbxVirtualDirectory.Text = ProcessValue(currentPart.DefaultVDir, instanceGuid, "", "", null, false, null);
             ddlSite.Items.Clear();
             ddlAppPools.Items.Clear();
             if (iisManager.IsValid)

@@ -90,9 +90,9 @@ namespace Setup.Tests
             Assert.Contains("CGI: Missing", text);
             Assert.Contains(".NET Framework 4.8: Installed", text);
             Assert.Contains(".NET Framework 4.9: Missing (recommended)", text);
-            Assert.False((bool)Call(form, "CheckPreRequierments"));
+            Assert.False((bool)Call(form, "CheckPreRequirements"));
             SetRegistry(restore, Components, "CGI", 1);
-            Assert.True((bool)Call(form, "CheckPreRequierments"));
+            Assert.True((bool)Call(form, "CheckPreRequirements"));
         }
 
         [Fact]

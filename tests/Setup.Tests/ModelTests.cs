@@ -109,7 +109,7 @@ namespace Setup.Tests
                 Exec = new[] { "$installpath$/mark.sh" }
             } } };
             NewForm();
-            Call("BindManifset");
+            Call("BindManifest");
             var instance = Field<string>("instanceGuid");
             Directory.CreateDirectory(form.InstallFiles + "web");
             File.WriteAllText(form.InstallFiles + @"web\index.html", "<h1>TITLE</h1>");
@@ -157,7 +157,7 @@ namespace Setup.Tests
             NewForm();
             CacheFile("web", "v2");
             Set("Mode", SetupMode.Update);
-            Call("BindManifset");
+            Call("BindManifest");
             Field<ListView>("lbxUSites").Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == b).Checked = false;
             RunWorker("updateWorker", "DoUpdate");
             Settle();
@@ -193,7 +193,7 @@ namespace Setup.Tests
             NewForm();
             CacheFile("core", "v2");
             Set("Mode", SetupMode.Update);
-            Call("BindManifset");
+            Call("BindManifest");
             Field<ListView>("lbxUSites").Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == b).Checked = false;
             Field<ComboBox>("ddlInstallPath").Text = newRoot; // what UpgradeSettings.Flush does with the chosen path
             var holder = new InstanceRegistry(OldKey + a);   // another registry object open on the instance while it is renamed
@@ -233,7 +233,7 @@ namespace Setup.Tests
             NewForm();
             CacheFile("core", "v2");
             Set("Mode", SetupMode.Update);
-            Call("BindManifset");
+            Call("BindManifest");
             Field<ComboBox>("ddlInstallPath").Text = root;
             RunWorker("upgradeWorker", "DoUpdate");
 
@@ -252,7 +252,7 @@ namespace Setup.Tests
             routes["update/41/7/7"] = new InstallManifest { Parts = { new InstallPart { Name = "Core", RegPath = "Core", InstallFiles = "core", DefaultInstallPath = @"Sites\$instance$" } } };
             NewForm();
             Set("Mode", SetupMode.Repair);
-            Call("BindManifset");
+            Call("BindManifest");
             CacheFile("core", "v1");
             RunWorker("updateWorker", "DoUpdate");
             Settle();
@@ -287,7 +287,7 @@ namespace Setup.Tests
             } } } } } });
             Show(1);
             Set("Mode", SetupMode.Remove);
-            Call("BindManifset");
+            Call("BindManifest");
             foreach (var (instance, keepFiles) in new[] { (a, false), (b, true) })
             {
                 Show(13);

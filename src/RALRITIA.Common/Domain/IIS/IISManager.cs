@@ -162,13 +162,13 @@ namespace RALRITIA.Common.Domain.IIS
 			Save(doc);
 		}
 
-		public string GetPreRequiermentStatus(bool aspNet2, bool aspNet4, bool cgi, bool wcf, bool wcf4)
+		public string GetPreRequirementStatus(bool aspNet2, bool aspNet4, bool cgi, bool wcf, bool wcf4)
 		{
 			return string.Join(Environment.NewLine, GetFeatures(aspNet2, aspNet4, cgi, wcf, wcf4)
 				.Select(f => f.Name + ": " + (f.Installed ? "Installed" : "Missing")));
 		}
 
-		public bool CheckPreRequierments(bool aspNet2, bool aspNet4, bool cgi, bool wcf, bool wcf4)
+		public bool CheckPreRequirements(bool aspNet2, bool aspNet4, bool cgi, bool wcf, bool wcf4)
 		{
 			return GetFeatures(aspNet2, aspNet4, cgi, wcf, wcf4).All(f => f.Installed);
 		}
