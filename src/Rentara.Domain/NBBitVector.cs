@@ -49,8 +49,8 @@ namespace Rentara.Domain
 				vectortype v = vectors[i];
 				if (index > -1 && index < 64)
 				{
-					if (value)	v = (vectortype)(v | (vectortype)0x00000001 << index);
-					else		v = (vectortype)(v & ~((vectortype)0x00000001 << index));
+					if (value)	v = v | (vectortype)0x00000001 << index;
+					else		v = v & ~((vectortype)0x00000001 << index);
 				}
 				vectors[i] = v;
 			}
@@ -137,8 +137,7 @@ namespace Rentara.Domain
 				bytes[i++] = (byte)(v & 0xFF);
 			}
 
-			string s = Convert.ToBase64String(bytes);
-			return s;
+			return Convert.ToBase64String(bytes);
 		}
 		#endregion
 
@@ -363,9 +362,9 @@ namespace Rentara.Domain
 
 		static int NumberOfSetBits(vectortype i)
 		{
-		    i = i - ((i >> 1) & (vectortype)0x5555555555555555UL);
-		    i = (i & (vectortype)0x3333333333333333UL) + ((i >> 2) & (vectortype)0x3333333333333333UL);
-		    return (int)(unchecked(((i + (i >> 4)) & (vectortype)0x0F0F0F0F0F0F0F0FUL) * (vectortype)0x0101010101010101) >> 56);
+		    i = i - ((i >> 1) & 0x5555555555555555UL);
+		    i = (i & 0x3333333333333333UL) + ((i >> 2) & 0x3333333333333333UL);
+		    return (int)(unchecked(((i + (i >> 4)) & 0x0F0F0F0F0F0F0F0FUL) * (vectortype)0x0101010101010101) >> 56);
 		}
 		#endregion
 

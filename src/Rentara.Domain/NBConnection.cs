@@ -151,13 +151,13 @@ namespace Rentara.Domain
 
 		private static X509Certificate2 GetCertificateFromStore(string thumbprint)
 		{
-			X509Certificate2 cert = FindStore(StoreLocation.LocalMachine);
+			X509Certificate2 cert = FindInStore(StoreLocation.LocalMachine);
 			if (cert == null)
-				cert = FindStore(StoreLocation.CurrentUser);
+				cert = FindInStore(StoreLocation.CurrentUser);
 
 			return cert;
 
-			X509Certificate2 FindStore(StoreLocation location)
+			X509Certificate2 FindInStore(StoreLocation location)
 			{
 				// Get the certificate store for the given location.
 				X509Store store = new X509Store(location);

@@ -38,9 +38,9 @@ namespace Rentara.Domain
             using (XmlTextWriter writer = new XmlTextWriter(filename, Encoding.UTF8))
             {
                 writer.Formatting = Formatting.Indented;
-                var emptyNamepsaces = new XmlSerializerNamespaces();
-                emptyNamepsaces.Add("", "");
-                serializer.Serialize(writer, this, emptyNamepsaces);
+                var emptyNamespaces = new XmlSerializerNamespaces();
+                emptyNamespaces.Add("", "");
+                serializer.Serialize(writer, this, emptyNamespaces);
                 writer.Flush();
                 writer.Close();
             }

@@ -248,9 +248,7 @@ namespace Rentara.Domain
 		/// <returns>List with all userfroups in league (including itself)</returns>
 		public NBUserGroupList GetAllGroups()
 		{
-			NBUserGroupList list = new NBUserGroupList();
-
-			return GetAllGroupsRec(list, this);
+			return GetAllGroupsRec(new NBUserGroupList(), this);
 		}
 
 		/// <summary>

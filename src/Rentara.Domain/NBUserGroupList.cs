@@ -73,8 +73,7 @@ namespace Rentara.Domain
                 userGroup.Children.Clear();
             }
 
-            NBUserGroup root = this.Root;
-            this.AddChildren(root);
+            this.AddChildren(this.Root);
         }
 
         /// <summary>

@@ -67,11 +67,7 @@ namespace Rentara.Domain
 
         public static void CopyProperties(Type t, object fromRecord, object toRecord)
         {
-            PropertyInfo[] fromFields = null;
-
-            fromFields = t.GetProperties();
-
-            CopyProperties(fromFields, fromRecord, toRecord);
+            CopyProperties(t.GetProperties(), fromRecord, toRecord);
         }
 
         public static void CopyProperties<T>(T fromRecord, T toRecord)

@@ -254,12 +254,12 @@ namespace RALRITIA.Common.Domain
 
 		private static X509Certificate2 GetCertificateFromStore(string thumbprint)
 		{
-			var store = GetCertificateFromStore(StoreLocation.LocalMachine, thumbprint);
+			var cert = GetCertificateFromStore(StoreLocation.LocalMachine, thumbprint);
 
-			if (store == null)
-				store = GetCertificateFromStore(StoreLocation.CurrentUser, thumbprint);
+			if (cert == null)
+				cert = GetCertificateFromStore(StoreLocation.CurrentUser, thumbprint);
 
-			return store;
+			return cert;
 		}
 
 		private static X509Certificate2 GetCertificateFromStore(StoreLocation location, string thumbprint)

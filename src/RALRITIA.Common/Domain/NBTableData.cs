@@ -121,13 +121,13 @@ namespace RALRITIA.Common.Domain
 		{
 			NBTableData data = null;
 			var fmt = new BinaryFormatter { Binder = new NBCommonBinder() };
-			var sw = new System.IO.StreamReader(filename);
+			var sr = new System.IO.StreamReader(filename);
 
-			using (sw)
+			using (sr)
 			{
-				sw.BaseStream.Position = 0;
-				data = (NBTableData)fmt.Deserialize(sw.BaseStream);
-				sw.Close();
+				sr.BaseStream.Position = 0;
+				data = (NBTableData)fmt.Deserialize(sr.BaseStream);
+				sr.Close();
 			}
 
 			return data;

@@ -139,20 +139,20 @@ namespace RALRITIA.Common.Infrastructure
 
         NBFileCompare FileCompare(NBFile file, NBFileList oldFiles)
         {
-            NBFileCompare flags = NBFileCompare.New;
+            NBFileCompare state = NBFileCompare.New;
             NBFile old = oldFiles.GetFile(file.Filename);
 
             if (old != null)
             {
                 if (old.Checksum == file.Checksum && old.Size == file.Size)
-                    flags = NBFileCompare.Unchanged;
+                    state = NBFileCompare.Unchanged;
                 else
-                    flags = NBFileCompare.Updated;
+                    state = NBFileCompare.Updated;
 
                 oldFiles.Remove(old);
             }
 
-            return flags;
+            return state;
         }
 
         bool IsFileExcluded(string filename, List<string> excludedPaths)

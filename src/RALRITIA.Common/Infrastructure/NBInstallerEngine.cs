@@ -531,10 +531,10 @@ namespace RALRITIA.Common.Infrastructure
             {
                 if (!string.IsNullOrEmpty(package.Part.DbCheckNotEmptyScript))
                 {
-                    var result2 = package.DbManager.RunSQLScriptScalar(package.ConnectionString, package.Part.DbCheckNotEmptyScript, Status.ErrorLog);
+                    var notEmptyResult = package.DbManager.RunSQLScriptScalar(package.ConnectionString, package.Part.DbCheckNotEmptyScript, Status.ErrorLog);
                     try
                     {
-                        if (result2 != null && Convert.ToInt32(result2) == 1)
+                        if (notEmptyResult != null && Convert.ToInt32(notEmptyResult) == 1)
                         {
                             wasNotEmpty = true;
                             if (!string.IsNullOrEmpty(package.Part.DbNotEmptyPreInstallScript))
@@ -1590,7 +1590,7 @@ namespace RALRITIA.Common.Infrastructure
                                                 continue;
                                             }
 
-                                            if (!DoIfNodeValueMatches(element as XmlElement, node.Attributes, processValue))
+                                            if (!NodeAttributesMatch(element as XmlElement, node.Attributes, processValue))
                                             {
                                                 continue;
                                             }
@@ -1616,9 +1616,9 @@ namespace RALRITIA.Common.Infrastructure
                         }
 
                         // Make sure that the path exists
-                        var vd = Path.GetDirectoryName(filename);
-                        if (!Directory.Exists(vd))
-                            Directory.CreateDirectory(vd);
+                        var directory = Path.GetDirectoryName(filename);
+                        if (!Directory.Exists(directory))
+                            Directory.CreateDirectory(directory);
 
                         doc.Save(filename);
                     }
@@ -1671,7 +1671,7 @@ namespace RALRITIA.Common.Infrastructure
                 node.SetAttribute(attribute.Name, processValue(attribute.Value));
         }
 
-        private static bool DoIfNodeValueMatches(XmlElement node, InstallXmlNodeAttribute[] attributes, Func<string, string> processValue)
+        private static bool NodeAttributesMatch(XmlElement node, InstallXmlNodeAttribute[] attributes, Func<string, string> processValue)
         {
             if (attributes == null) return true;
             foreach (var attribute in attributes)
