@@ -43,12 +43,12 @@ namespace RALRITIA.Setup.Installer
                         installation.Properties.Set(i, prop, partRegistry.Key.GetValue(prop.RegistryName));
                     else
                     {
-                        string install = prop.RegistryName.Substring(0, prop.RegistryName.LastIndexOf('\\') + 1);
-                        string name = prop.RegistryName.Substring(install.Length);
+                        string subKey = prop.RegistryName.Substring(0, prop.RegistryName.LastIndexOf('\\') + 1);
+                        string name = prop.RegistryName.Substring(subKey.Length);
 
-                        Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registry.Path + install.Trim('\\'), true);
+                        Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registry.Path + subKey.Trim('\\'), true);
                         if (key == null)
-                            key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(registry.Path + install.Trim('\\'));
+                            key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(registry.Path + subKey.Trim('\\'));
                         installation.Properties.Set(i, prop, key.GetValue(name));
                         key.Close();
                     }

@@ -58,8 +58,8 @@ namespace RALRITIA.Setup.Installer
                     {
                         using (InstanceRegistry inst = registry.GetInstance(instance))
                         {
-                            string version = inst.InstallPath;
-                            if (string.IsNullOrEmpty(version) || string.Compare(installPath, version.Trim('\\'), true) != 0)
+                            string instancePath = inst.InstallPath;
+                            if (string.IsNullOrEmpty(instancePath) || string.Compare(installPath, instancePath.Trim('\\'), true) != 0)
                             {
                                 continue;
                             }

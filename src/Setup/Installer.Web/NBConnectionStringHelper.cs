@@ -14,7 +14,7 @@ namespace RALRITIA.Setup.Installer.Web
     /// </summary>
     public static class NBConnectionStringHelper
     {
-        public static void Add(string filename, string hostPattern, string connectionstring, bool supportEncoding, string iisAppId)
+        public static void Add(string filename, string hostPattern, string connectionstring, bool supportEncryption, string iisAppId)
         {
             if (!NBSerializeableObject<NBConnectionCollection>.LoadFromFile(filename, out var connections))
                 connections = new NBConnectionCollection();
@@ -58,7 +58,7 @@ namespace RALRITIA.Setup.Installer.Web
 
             conn.ConnectionString = connectionstring;
 
-            if (supportEncoding)
+            if (supportEncryption)
             {
                 // enable encryption on all previously encrypted
                 foreach (var c in connections.Connections)

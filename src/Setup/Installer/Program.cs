@@ -35,10 +35,10 @@ namespace RALRITIA.Setup
 
         static bool CheckForUpdate()
         {
-            string cwd = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string isOfflinePath = cwd + "\\offline.dat";
+            string exeDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string offlinePath = exeDirectory + "\\offline.dat";
 
-            if (File.Exists(isOfflinePath))
+            if (File.Exists(offlinePath))
                 return false;
 
             using (HttpClient http = new HttpClient())
@@ -80,7 +80,7 @@ namespace RALRITIA.Setup
                             fs.Close();
                             if (!AuthenticodeSignature.IsSignedByPublisherOf(assemblyPath, assemblyBackupPath))
                                 throw new InvalidDataException("The downloaded version is not signed by the publisher of this installer.");
-                            Process process = Process.Start(assemblyPath);
+                            Process.Start(assemblyPath);
                             ownerProcess.CloseMainWindow();
                             ownerProcess.Close();
                             ownerProcess.Dispose();
