@@ -145,7 +145,7 @@ namespace RALRITIA.Common.Domain
 				{
 					string value = null;
 					var subKey = match.Groups[1].Value;
-					var key = match.Groups[2].Value;
+					var valueName = match.Groups[2].Value;
 
 					if (match.Groups.Count > 3 && !string.IsNullOrEmpty(match.Groups[3].Value))
 						defaultValue = match.Groups[3].Value.Substring(1);
@@ -154,24 +154,24 @@ namespace RALRITIA.Common.Domain
 
 					if (!string.IsNullOrEmpty(subKey))
 					{
-						var key1 = regKey.OpenSubKey(subKey);
+						var subRegKey = regKey.OpenSubKey(subKey);
 
-						if (key1 != null)
+						if (subRegKey != null)
 						{
 							try
 							{
-								value = key1.GetValue(key) as string;
+								value = subRegKey.GetValue(valueName) as string;
 							}
 							catch
 							{
 							}
-							key1.Close();
+							subRegKey.Close();
 						}
 					}
 					else
 						try
 						{
-							value = regKey.GetValue(key) as string;
+							value = regKey.GetValue(valueName) as string;
 						}
 						catch
 						{
